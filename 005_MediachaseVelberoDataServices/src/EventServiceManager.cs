@@ -1,0 +1,21 @@
+#region Using directives
+using System.Xml.XPath;
+using Mediachase.Velbero.Data;
+using Mediachase.Velbero.Data.Meta;
+using Mediachase.Velbero.Data.Meta.Management;
+using Mediachase.Velbero.Data.Sql.Management;
+using Mediachase.Velbero.Data.Sql;
+using Mediachase.Velbero.Data.Sql.Dynamic;
+
+#endregion
+
+namespace Mediachase.Velbero.Data.Services
+{
+    public class EventServiceManager
+    {
+        public EventServiceManager()
+        {
+
+        }
+    }
+}
