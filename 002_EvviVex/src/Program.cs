@@ -46,12 +46,7 @@ namespace EvviVex
 			// if output file was set to auto ext name, then replace it with the calculated extension
 			if (string.Compare(Path.GetExtension(codeGenParams.OutputFile),".autoext", true) == 0)
 			{
-				
-				
-				// Replace swaps every lowercase ".autoext" in the path, not just the extension,
-				// and misses other casings that the case-insensitive check above accepts.
-				codeGenParams.OutputFile = codeGenParams.OutputFile.Replace(".autoext", extension);
-				
+				codeGenParams.OutputFile = Path.ChangeExtension(codeGenParams.OutputFile, extension);
 			}
 			
 			// general codegen
@@ -62,6 +57,16 @@ namespace EvviVex
 
 		private static void ShowHelp()
 		{
+			Console.WriteLine("EvviVex renders a code template with the object model that a spec file names.");
+			Console.WriteLine();
+			Console.WriteLine("Usage: EvviVex -mcgen:<spec file> -out:<output file>");
+			Console.WriteLine();
+			Console.WriteLine("  -mcgen:<file>  the spec file (XML) that names the template and the object model");
+			Console.WriteLine("  -out:<file>    the file to write; an output attribute in the spec replaces its name,");
+			Console.WriteLine("                 and an .autoext extension becomes the spec's extension (.cs by default)");
+			Console.WriteLine("  -?, -help      prints this help");
+			Console.WriteLine();
+			Console.WriteLine("Switches start with - or /; a value may be quoted with ' or \".");
 		}
 	}
 }
