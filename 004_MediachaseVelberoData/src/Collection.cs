@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Mediachase.Velbero.Data.Meta;
+using IChangeTracking = Mediachase.Velbero.Data.Meta.IChangeTracking;
 
 namespace Mediachase.Velbero.Data
 {

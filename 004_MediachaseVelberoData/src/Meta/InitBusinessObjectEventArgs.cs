@@ -1,6 +1,5 @@
 using System;
 
-using Mediachase.Velbero.Data.Services;
 
 namespace Mediachase.Velbero.Data.Meta
 {

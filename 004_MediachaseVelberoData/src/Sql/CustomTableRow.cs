@@ -9,9 +9,7 @@ using System.Configuration;
 using Mediachase.Velbero.Data.Sql.Management;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
-using Mediachase.Velbero.Data.Meta.Composite;
 using Mediachase.Velbero.Data.Meta.Schema;
-using Mediachase.Velbero.Data.Meta.Cache;
 using Mediachase.Velbero.Data.Meta.Configuration;
 
 namespace Mediachase.Velbero.Data.Sql

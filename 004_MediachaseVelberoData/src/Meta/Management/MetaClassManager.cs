@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Mediachase.Velbero.Data.Services;
 using Mediachase.Velbero.Data.Sql;
 using Mediachase.Velbero.Data.Sql.Management;
 using System.ComponentModel;
-using Mediachase.Velbero.Data.Schema;
 using Mediachase.Velbero.Data.Meta.Schema;
 
 namespace Mediachase.Velbero.Data.Meta.Management

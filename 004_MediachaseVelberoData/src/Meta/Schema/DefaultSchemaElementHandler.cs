@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using Mediachase.Velbero.Data;
-using Mediachase.Velbero.Data.Management;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
-using Mediachase.Velbero.Data.Meta.UpdateLog;
 using Mediachase.Velbero.Data.Sql;
 using Microsoft.Xml.Serialization.GeneratedAssembly;
 using System.IO;
-using Mediachase.Velbero.Data.Plugin;
 
 namespace Mediachase.Velbero.Data.Meta.Schema
 {

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 
 using Mediachase.Velbero.Data.Sql;
 using Mediachase.Velbero.Data.Meta.Management.SqlSerialization;
-using Mediachase.Velbero.Data.Meta.XmlSerialization;
 using Mediachase.Velbero.Data.Sql.Management;
 using System.Runtime;
 using System.Xml.Serialization;

@@ -1,0 +1,5 @@
+// SKELETON
+namespace Microsoft.Xml.Serialization.GeneratedAssembly
+{
+	public class MetaClassSerializer {}
+}

@@ -1,0 +1,5 @@
+// SKELETON
+namespace Mediachase.Velbero.Data.Meta.Schema
+{
+	public class SchemaDocument { }
+}

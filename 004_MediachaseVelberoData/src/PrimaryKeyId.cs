@@ -1,0 +1,5 @@
+// SKELETON
+namespace Mediachase.Velbero.Data
+{
+	public struct PrimaryKeyId { public enum ValueType { Integer, Guid } }
+}

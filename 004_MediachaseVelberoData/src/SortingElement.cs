@@ -1,0 +1,5 @@
+// SKELETON
+namespace Mediachase.Velbero.Data
+{
+	public class SortingElement { }
+}

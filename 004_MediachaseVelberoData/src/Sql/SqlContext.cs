@@ -1,0 +1,5 @@
+// SKELETON
+namespace Mediachase.Velbero.Data.Sql
+{
+	public class SqlContext : System.IDisposable { public void Dispose() {} }
+}

@@ -1,0 +1,5 @@
+// SKELETON
+namespace Mediachase.Velbero.Data.Sql
+{
+	public static class SqlHelper { }
+}
