@@ -87,7 +87,7 @@ namespace Mediachase.Velbero.Core
 				throw new ArgumentNullException("category");
 
 			List<MetaUITypeElement> list = new List<MetaUITypeElement>();
-			MetaUIManagerSection section = (MetaUIManagerSection)ConfigurationManager.GetSection("mediachase.velbero.core/metaUIMananger");
+			MetaUIManagerSection section = (MetaUIManagerSection)ConfigurationManager.GetSection("mediachase.velbero.core/metaUIManager");
 			if (section != null)
 				foreach (MetaUITypeLocationElement locationElem in section.MetaUITypes)
 				{
@@ -125,7 +125,7 @@ namespace Mediachase.Velbero.Core
 		/// </summary>
 		public static MetaUITypeElement GetMetaUIType(string id)
 		{
-			MetaUIManagerSection section = (MetaUIManagerSection)ConfigurationManager.GetSection("mediachase.velbero.core/metaUIMananger");
+			MetaUIManagerSection section = (MetaUIManagerSection)ConfigurationManager.GetSection("mediachase.velbero.core/metaUIManager");
 
 			if (section != null)
 				foreach (MetaUITypeLocationElement locationElem in section.MetaUITypes)

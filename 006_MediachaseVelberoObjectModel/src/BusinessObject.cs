@@ -82,22 +82,17 @@ namespace Mediachase.Velbero.ObjectModel {
 					if (field.IsNullable)
 						netType = string.Format("Nullable<{0}>", netType);
 				break;
-				case McDataType.Int:
+				case McDataType.Integer:
 					netType = typeof(int).FullName;
 					if (field.IsNullable)
 						netType = string.Format("Nullable<{0}>", netType);
 				break;
-				case McDataType.LinkedIndex:
-					netType = typeof(PrimaryKeyId).FullName;
-					if (field.IsNullable)
-						netType = string.Format("Nullable<{0}>", netType);
-				break;
-				case McDataType.Float:
+				case McDataType.Double:
 					netType = typeof(double).FullName;
 					if (field.IsNullable)
 						netType = string.Format("Nullable<{0}>", netType);
 				break;
-				case McDataType.Decimal:
+				case McDataType.Currency:
 					netType = typeof(decimal).FullName;
 					if (field.IsNullable)
 						netType = string.Format("Nullable<{0}>", netType);
@@ -122,20 +117,15 @@ namespace Mediachase.Velbero.ObjectModel {
 					// is no System.IO import here.
 					netType = typeof(FileInfo).FullName;
 					break;
-				// Link, XhtmlString and String all produce System.String, with no nullable
-				// handling since it is a reference type.
-				case McDataType.Link:
-				case McDataType.XhtmlString:
+				// String produces System.String, with no nullable handling since it is a
+				// reference type.
 				case McDataType.String:
 					netType = typeof(string).FullName;
 					break;
-				case McDataType.ListItem:
+				case McDataType.Link:
 					netType = typeof(MetaLink).FullName;
 					break;
-				case McDataType.ReferenceObject:
-					netType = typeof(MetaObject).FullName;
-					break;
-				case McDataType.ReferenceObjectList:
+				case McDataType.MultiReference:
 					netType = typeof(MultiReferenceObject).FullName;
 					break;
 				default:

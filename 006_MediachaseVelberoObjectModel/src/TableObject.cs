@@ -58,7 +58,7 @@ namespace Mediachase.Velbero.ObjectModel {
 
 			// Looks the table up by the Table name; an empty or unknown name goes to the Tables
 			// indexer as is, and whatever it returns is handed back unchanged.
-			TableSchema table = SqlContext.Current.Database.Tables[this.Table];
+			Mediachase.Velbero.Data.Sql.Management.Table table = SqlContext.Current.Database.Tables[this.Table];
 
 			return table;
 		}
@@ -245,7 +245,7 @@ namespace Mediachase.Velbero.ObjectModel {
 					return "Bit";
 				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Char:
 					return "Char";
-				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.DateTime:
+				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Datetime:
 					return "DateTime";
 				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Decimal:
 					return "Decimal";
@@ -259,7 +259,7 @@ namespace Mediachase.Velbero.ObjectModel {
 					return "NChar";
 				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.NText:
 					return "NText";
-				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.NVarChar:
+				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.NVarchar:
 					return "NVarChar";
 				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Real:
 					return "Real";
@@ -271,11 +271,11 @@ namespace Mediachase.Velbero.ObjectModel {
 					return "TinyInt";
 				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.UniqueIdentifier:
 					return "UniqueIdentifier";
-				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.VarBinary:
+				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Varbinary:
 					return "VarBinary";
-				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.VarChar:
+				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Varchar:
 					return "VarChar";
-				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.Variant:
+				case Mediachase.Velbero.Data.Sql.Management.SqlDataType.SqlVariant:
 					return "SqlVariant";
 			}
 

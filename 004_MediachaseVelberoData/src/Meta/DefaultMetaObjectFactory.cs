@@ -34,9 +34,7 @@ namespace Mediachase.Velbero.Data.Meta
 			if (typeName == null)
 				throw new ArgumentNullException("typeName");
 
-			// The loaded type is never registered in Instances, so this overload does not change
-			// what CanCreate or CreateInstance see.
-			Type type = AssemblyUtil.LoadType(typeName);
+			AddInstance(name, AssemblyUtil.LoadType(typeName));
 		}
 
 		/// <summary>

@@ -48,11 +48,11 @@ namespace Mediachase.Velbero.Data.Meta.Management
 		{
 			// If the type is unset, it is inferred: any of the five function names
 			// (case-sensitive, e.g. "SUM") means Function, and anything else, including an empty
-			// string, means Literal.
+			// string, means Custom (the source text is the value).
 			get
 			{
 				if (_valueSourceType == ValueSourceType.None)
-					return ValueParameterIsFunction(ValueSource) ? ValueSourceType.Function : ValueSourceType.Literal;
+					return ValueParameterIsFunction(ValueSource) ? ValueSourceType.Function : ValueSourceType.Custom;
 				else
 					return _valueSourceType;
 			}

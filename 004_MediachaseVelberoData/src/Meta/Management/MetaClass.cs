@@ -832,7 +832,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 		/// <returns></returns>
 		public MetaField CreateReferencedField(MetaField reference, MetaField referencedField, string name, string friendlyName)
 		{
-			if (reference == null && reference.GetMetaType().McDataType != McDataType.Reference)
+			if (reference == null || reference.GetMetaType().McDataType != McDataType.Reference)
 				throw new ArgumentNullException("reference");
 			if (referencedField == null)
 				throw new ArgumentNullException("referencedField");

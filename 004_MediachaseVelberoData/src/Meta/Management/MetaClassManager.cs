@@ -768,7 +768,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
                 }
 
                 // Process references from other metaclasses.
-                List<MetaField> upReferences = metaclass.FindReferencesTo();
+                MetaField[] upReferences = metaclass.FindReferencesTo();
                 // Fields in other classes that point here are deleted before this table is
                 // dropped, so their foreign keys stop referencing it.
                 foreach (MetaField mf in upReferences)

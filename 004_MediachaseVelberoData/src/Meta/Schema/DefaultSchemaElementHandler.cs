@@ -705,7 +705,7 @@ namespace Mediachase.Velbero.Data.Meta.Schema
 					// expects. Replace changes every occurrence of the text, not just the root
 					// tag.
 					string outerXml = cmd.SourceNode.OuterXml.Replace("Validators", "ArrayOfValidator");
-					ValidatorCollection metaClassValidators = McXmlSerializer.GetObject<ValidatorCollectionSerializer, ValidatorCollection>(outerXml);
+					Management.ValidatorCollection metaClassValidators = McXmlSerializer.GetObject<ValidatorCollectionSerializer, Management.ValidatorCollection>(outerXml);
 					metaClass.Validators.Clear();
 					metaClass.Validators.Add(metaClassValidators);
 					break;

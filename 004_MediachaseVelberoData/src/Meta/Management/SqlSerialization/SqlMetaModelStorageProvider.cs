@@ -465,8 +465,8 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 			{
 				if (viewRow.XSSorts.StartsWith("<?xml version=\"1.0\"?>  <ArrayOfSortingElement"))
 				{
-					viewRow.XSSorts.Replace("<?xml version=\"1.0\"?>  <ArrayOfSortingElement", "<?xml version=\"1.0\"?><AvailableSortingCollection><ArrayOfSortingElementCollection xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><SortingElementCollection>");
-					viewRow.XSSorts.Replace("</ArrayOfSortingElement>", "</ArrayOfSortingElement></SortingElementCollection></ArrayOfSortingElementCollection></AvailableSortingCollection>");
+					viewRow.XSSorts = viewRow.XSSorts.Replace("<?xml version=\"1.0\"?>  <ArrayOfSortingElement", "<?xml version=\"1.0\"?><AvailableSortingCollection><ArrayOfSortingElementCollection xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><SortingElementCollection><ArrayOfSortingElement");
+					viewRow.XSSorts = viewRow.XSSorts.Replace("</ArrayOfSortingElement>", "</ArrayOfSortingElement></SortingElementCollection></ArrayOfSortingElementCollection></AvailableSortingCollection>");
 
 				}
 				view.Sorting = McXmlSerializer.GetObject<AvailableSortingCollectionSerializer, AvailableSortingCollection>(viewRow.XSSorts);

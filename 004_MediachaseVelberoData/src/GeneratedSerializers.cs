@@ -1,5 +1,0 @@
-// SKELETON
-namespace Microsoft.Xml.Serialization.GeneratedAssembly
-{
-	public class MetaClassSerializer {}
-}
