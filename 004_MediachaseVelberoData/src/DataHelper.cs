@@ -685,14 +685,14 @@ namespace Mediachase.Velbero.Data
 		/// <summary>
 		/// This turns the expiry in minutes into a cutoff point in the past. For example, with
 		/// 10080 at 12:00 on a given day, the cutoff is 12:00 seven days earlier. A zero or
-		/// negative expiry gives DateTime.MinValue as the cutoff.
+		/// negative expiry gives the earliest SQL datetime as the cutoff, so nothing expires.
 		/// </summary>
 		static DateTime GetTempSpExpirationDate()
 		{
 			if (TempSpExpiration > 0)
 				return DateTime.Now.AddMinutes( -1 * TempSpExpiration);
 			else
-				return DateTime.MinValue;
+				return System.Data.SqlTypes.SqlDateTime.MinValue.Value;
 		}
 		#endregion
 

@@ -38,7 +38,7 @@ namespace Mediachase.Velbero.Data
 					return System.DateTime.Today.AddDays(-1);
 
 				case "ThisWeek":
-				case "ThisWeekyStart":
+				case "ThisWeekStart":
 					// The week starts on Monday. On Sunday, DayOfWeek is 0, so the result is
 					// tomorrow's Monday. Today and Now are read separately and can straddle
 					// midnight.

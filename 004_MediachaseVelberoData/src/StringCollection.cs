@@ -6,7 +6,7 @@ namespace Mediachase.Velbero.Data
     /// Serializable named string collection. It adds only AddRange to Collection&lt;string&gt;.
     /// </summary>
     [Serializable]
-    public class StringCollection : System.Collections.ObjectModel.Collection<string> 
+    public class StringCollection : Collection<string> 
     { 
         /// <summary>
         /// Adds the strings of the array in order.

@@ -165,7 +165,10 @@ namespace Mediachase.Velbero.Data.Services
 							case "ContainerId":
 								break;
 							default:
-								list.Add(prop);
+								// The primary key is a system field too; it is named after the
+								// comment class ("Task_CommentId"), not "CommentId".
+								if (!prop.GetMetaType().DataSource.InPrimaryKey)
+									list.Add(prop);
 								break;
 						}
 					}
@@ -374,7 +377,7 @@ namespace Mediachase.Velbero.Data.Services
 		{
 			get
 			{
-				return (Int32)(this.Properties["ContainerId"].Value);
+				return (Int32)(PrimaryKeyId)(this.Properties["ContainerId"].Value);
 			}
 			set
 			{

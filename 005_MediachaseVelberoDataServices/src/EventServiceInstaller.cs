@@ -10,7 +10,6 @@ using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
 using Mediachase.Velbero.Data.Sql.Management;
 using Mediachase.Velbero.Data.Sql;
-using Mediachase.Velbero.Data.Sql.Dynamic;
 
 #endregion
 

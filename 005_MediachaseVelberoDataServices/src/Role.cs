@@ -4,7 +4,6 @@ using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
 using Mediachase.Velbero.Data.Sql;
-using Mediachase.Velbero.Data.Sql.Dynamic;
 using Mediachase.Velbero.Data.Sql.Management;
 
 namespace Mediachase.Velbero.Data.Services

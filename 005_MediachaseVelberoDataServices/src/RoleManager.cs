@@ -90,7 +90,7 @@ namespace Mediachase.Velbero.Data.Services
 				roleMetaClass.CreateMetaField("AllowEmpty", "AllowEmpty", "CheckboxBoolean", false, "1", allowEmptyAttributes);
 
 				AttributeCollection permittedTypesAttributes = new AttributeCollection();
-				permittedTypesAttributes.Add("Multivalue", true);
+				permittedTypesAttributes.Add("MultiValue", true);
 				permittedTypesAttributes.Add("Editable", false);
 				roleMetaClass.CreateMetaField("PermittedTypes", "PermittedTypes", "PrincipalType", false, "10", permittedTypesAttributes);
 
@@ -188,7 +188,7 @@ namespace Mediachase.Velbero.Data.Services
 			if (originalClass == null)
 				throw new ArgumentNullException("originalClass");
 
-			FilterElement el = new FilterElement(RoleManager.RoleNameField, FilterElementType.EqualTo, roleName);
+			FilterElement el = new FilterElement(RoleManager.RoleNameField, FilterElementType.Equal, roleName);
 			FilterElement[] filters = new FilterElement[]{el};
 			Role[] roles = Role.List(originalClass, filters);
 

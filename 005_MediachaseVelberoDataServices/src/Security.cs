@@ -334,14 +334,14 @@ namespace Mediachase.Velbero.Data.Services
         private static void Security_PrincipalFromObjectRoleRemoving(object sender, RoleChangedEventArgs e)
         {
             MetaField[] mfs = GetReferencesWithAddedObjectRoles(e.MetaClass);
-            int principalId = (int)e.Object.Properties[PrincipalField].Value;
+            int principalId = (int)(PrimaryKeyId)e.Object.Properties[PrincipalField].Value;
 
             foreach (MetaField mf in mfs)
             {
                 // Role copies on the referring class are identified by ClassName
                 // "<ReferencedClass>::<Field>" plus the same RoleName as the changed role.
                 string className = string.Format("{0}::{1}", e.MetaClass.Name, mf.Name);
-                Role adminRole = new Role(e.MetaClass, (int)e.Object.Properties["RoleId"].Value);
+                Role adminRole = new Role(e.MetaClass, (int)(PrimaryKeyId)e.Object.Properties["RoleId"].Value);
                 Role[] roles = Role.List(mf.Owner,
                                          FilterElement.EqualElement("RoleName", adminRole.Properties["RoleName"].Value),
                                          FilterElement.EqualElement("ClassName", className));
@@ -353,7 +353,7 @@ namespace Mediachase.Velbero.Data.Services
                     // Every object that references the changed object receives the same principal
                     // change in its copied role.
                     MetaObject[] mos = MetaObject.List(mf.Owner,
-                                                     FilterElement.EqualElement(mf.Name, (int)e.Object.Properties[ObjectField].Value));
+                                                     FilterElement.EqualElement(mf.Name, (int)(PrimaryKeyId)e.Object.Properties[ObjectField].Value));
 
                     foreach (MetaObject mo in mos)
                     {
@@ -366,12 +366,12 @@ namespace Mediachase.Velbero.Data.Services
         private static void Security_PrincipalToObjectRoleAdded(object sender, RoleChangedEventArgs e)
         {
             MetaField[] mfs = GetReferencesWithAddedObjectRoles(e.MetaClass);
-            int principalId = (int)e.Object.Properties[PrincipalField].Value;
+            int principalId = (int)(PrimaryKeyId)e.Object.Properties[PrincipalField].Value;
 
             foreach (MetaField mf in mfs)
             {
                 string className = string.Format("{0}::{1}", e.MetaClass.Name, mf.Name);
-                Role adminRole = new Role(e.MetaClass, (int)e.Object.Properties["RoleId"].Value);
+                Role adminRole = new Role(e.MetaClass, (int)(PrimaryKeyId)e.Object.Properties["RoleId"].Value);
                 Role[] roles = Role.List(mf.Owner,
                                          FilterElement.EqualElement("RoleName", adminRole.Properties["RoleName"].Value),
                                          FilterElement.EqualElement("ClassName", className));
@@ -380,7 +380,7 @@ namespace Mediachase.Velbero.Data.Services
                     int roleId = roles[0].PrimaryKeyId.Value;
 
                     MetaObject[] mos = MetaObject.List(mf.Owner,
-                                                     FilterElement.EqualElement(mf.Name, (int)e.Object.Properties[ObjectField].Value));
+                                                     FilterElement.EqualElement(mf.Name, (int)(PrimaryKeyId)e.Object.Properties[ObjectField].Value));
 
                     foreach (MetaObject mo in mos)
                     {
@@ -492,7 +492,7 @@ namespace Mediachase.Velbero.Data.Services
 
                 // Add the previously created query into FilterElement collection of select meta object query.
                 FilterElementCollection tmpColl = builder.Filters;
-                FilterElement reCr = new FilterElement(String.Empty, FilterElementType.SqlCondition, securityCondition.ToString());
+                FilterElement reCr = new FilterElement(String.Empty, FilterElementType.Custom, securityCondition.ToString());
 
                 // The security condition is placed first and the caller's filters are wrapped in
                 // one AND block. This keeps OR conditions among the existing filters from escaping
@@ -1298,6 +1298,7 @@ namespace Mediachase.Velbero.Data.Services
 				if (baseRightUid.HasValue)
 					row["BaseRightUid"] = baseRightUid.Value;
 				row.Update();
+				DataContext.Current.Cache.Remove(metaClass.ToString() + "_RegisteredRights");
 
 				// create secure tables
 				MetaClass mc_global = mcm.MetaClasses[String.Format("{0}{1}", metaClass.Name, GlobalACLPostfix)];
@@ -1368,6 +1369,7 @@ namespace Mediachase.Velbero.Data.Services
 				{
 					row.Delete();
 				}
+				DataContext.Current.Cache.Remove(metaClass.ToString() + "_RegisteredRights");
 
 				// delete fields from secure tables
 				MetaClass mc_global = mcm.MetaClasses[String.Format("{0}{1}", metaClass.Name, GlobalACLPostfix)];
@@ -1633,13 +1635,13 @@ namespace Mediachase.Velbero.Data.Services
                 }
 
                 // Second: add already existing principals into added roles
-                MetaObject[] mos = MetaObject.List(reference.Owner, new FilterElement(reference.Name, FilterElementType.Is, String.Empty));
+                MetaObject[] mos = MetaObject.List(reference.Owner, new FilterElement(reference.Name, FilterElementType.IsNotNull, String.Empty));
                 // Each existing object gets the same principals in the copied roles that its
                 // referenced object has in the original roles. A principal whose role is not among
                 // the copied ones makes the dictionary lookup throw.
                 foreach(MetaObject mo in mos)
                 {
-                    int refObjectId = (int)mo.Properties[reference.Name].Value;
+                    int refObjectId = (int)(PrimaryKeyId)mo.Properties[reference.Name].Value;
                     RolePrincipal[] rolePrincipals = RolePrincipal.List(DataContext.Current.MetaModel.MetaClasses[mcName], FilterElement.EqualElement(ObjectField, refObjectId));
                     foreach (RolePrincipal rolePrincipal in rolePrincipals)
                     {

@@ -186,7 +186,7 @@ namespace Mediachase.Velbero.Data.Services
 
 		public int? ObjectId
 		{
-			get { return (int?)Properties["ObjectId"].Value; }
+			get { return (int?)(PrimaryKeyId?)Properties["ObjectId"].Value; }
 			set { Properties["ObjectId"].Value = value; }
 		}
 
@@ -197,7 +197,7 @@ namespace Mediachase.Velbero.Data.Services
 
 		public int? PrincipalId
 		{
-			get { return (int?)Properties["PrincipalId"].Value; }
+			get { return (int?)(PrimaryKeyId?)Properties["PrincipalId"].Value; }
 			set { Properties["PrincipalId"].Value = value; }
 		}
 

@@ -200,7 +200,7 @@ namespace Mediachase.Velbero.Data.Services {
 		}
 
 		public Int32 PrincipalId {
-			get { return (Int32)this.Properties["PrincipalId"].Value; }
+			get { return (Int32)(PrimaryKeyId)this.Properties["PrincipalId"].Value; }
 			set { this.Properties["PrincipalId"].Value = value; }
 		}
 

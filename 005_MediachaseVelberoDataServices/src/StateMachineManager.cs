@@ -157,8 +157,8 @@ namespace Mediachase.Velbero.Data.Services
 			// machine would throw.
 			if (BusinessObjectServiceManager.IsServiceInstalled(e.MetaClass, "McStateMachine") && e.Object.Properties["mc_StateMachineId"].Value != null)
 			{
-				int stateMachineId = (int)e.Object.Properties["mc_StateMachineId"].Value;
-				int stateId = (int)e.Object.Properties["mc_StateId"].Value;
+				int stateMachineId = (int)(PrimaryKeyId)e.Object.Properties["mc_StateMachineId"].Value;
+				int stateId = (int)(PrimaryKeyId)e.Object.Properties["mc_StateId"].Value;
 
 				StringBuilder sb = new StringBuilder();
 				sb.AppendFormat("SELECT{0}", Environment.NewLine);

@@ -103,7 +103,7 @@ namespace Mediachase.Velbero.Data.Services
 					// Loaded lazily and only once; a record with no mc_StateMachineId yields a
 					// null machine, and every caller must allow for that.
 					if ((Owner != null) && (Owner.Properties["mc_StateMachineId"].Value != null))
-						_stateMachine = StateMachine.ReadOnly(new StateMachine(Owner.GetMetaType(), (int)Owner.Properties["mc_StateMachineId"].Value));
+						_stateMachine = StateMachine.ReadOnly(new StateMachine(Owner.GetMetaType(), (int)(PrimaryKeyId)Owner.Properties["mc_StateMachineId"].Value));
 				}
 
 				return _stateMachine;
@@ -483,8 +483,8 @@ namespace Mediachase.Velbero.Data.Services
 		/// </summary>
 		private List<string> GetAvailableStatesFromSecurity()
 		{
-			int StateMachineId = (int)Owner.Properties["mc_StateMachineId"].Value;
-			int StateId = (int)Owner.Properties["mc_StateId"].Value;
+			int StateMachineId = (int)(PrimaryKeyId)Owner.Properties["mc_StateMachineId"].Value;
+			int StateId = (int)(PrimaryKeyId)Owner.Properties["mc_StateId"].Value;
 
 			string groups = Security.GetPrincipalGroups(Security.CurrentUserId);
 

@@ -4,10 +4,8 @@ using System.Data;
 using System.Collections.Generic;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
-using Mediachase.Velbero.Data.Meta.Dynamic;
 using Mediachase.Velbero.Data.Meta.Management;
 using Mediachase.Velbero.Data.Sql;
-using Mediachase.Velbero.Data.Services.Configuration;
 
 namespace Mediachase.Velbero.Data.Services
 {
@@ -55,7 +53,7 @@ namespace Mediachase.Velbero.Data.Services
 			// scope.
 			using (MetaClassManagerEditScope scope = DataContext.Current.MetaModel.BeginEdit())
 			{
-				metaClass.Attributes.Add("McTreeRelationInfo", treeInfo);
+				metaClass.Attributes["McTreeRelationInfo"] = treeInfo;
 				scope.SaveChanges();
 			}
 		}
@@ -240,7 +238,7 @@ namespace Mediachase.Velbero.Data.Services
 			// The prefix ends with a dot, so only descendants of the given outline number are
 			// returned. The node itself and numbers that merely start with the same digits are
 			// left out.
-			return TreeNode.List(treeOwnerMetaClass, new FilterElementCollection(new FilterElement[] { new FilterElement("OutlineNumber", FilterElementType.BeginsWith, outlineNumber + "."), CreateScopeFilter(treeOwnerMetaClass, scopeObjectId) }), CreateSortingByIndex());
+			return TreeNode.List(treeOwnerMetaClass, new FilterElementCollection(new FilterElement[] { new FilterElement("OutlineNumber", FilterElementType.StartsWith, outlineNumber + "."), CreateScopeFilter(treeOwnerMetaClass, scopeObjectId) }), CreateSortingByIndex());
 		}
 
 		private static TreeNode InitTreeNodeObject(MetaObject metaObject, int? parentId, int? scopeObjectId, int? scopeIndex, int outlineLevel, string outlineNumber, bool canHasChildern)
@@ -451,7 +449,7 @@ namespace Mediachase.Velbero.Data.Services
 			int? scopeObjectId = GetScopeObjectId(treeOwnerMetaClass, refObjectId);
 
 			TreeNode refNode = TreeNode.List(treeOwnerMetaClass, new FilterElement[] { FilterElement.EqualElement("PrimaryKeyId", refObjectId), CreateScopeFilter(treeOwnerMetaClass, scopeObjectId) })[0];
-			string outlineNumber = refNode.OutlineNumber;
+			string outlineNumber = CreateOutlineNumber(refNode.OutlineNumber.Substring(0, Math.Max(0, refNode.OutlineNumber.LastIndexOf('.'))), metaObject.PrimaryKeyId.Value);
 
 			using (TransactionScope p = DataContext.Current.BeginTransaction())
 			{
@@ -506,7 +504,7 @@ namespace Mediachase.Velbero.Data.Services
 			int? scopeObjectId = GetScopeObjectId(treeOwnerMetaClass, refObjectId);
 
 			TreeNode refNode = TreeNode.List(treeOwnerMetaClass, new FilterElement[] { FilterElement.EqualElement("PrimaryKeyId", refObjectId), CreateScopeFilter(treeOwnerMetaClass, scopeObjectId) })[0];
-			string outlineNumber = refNode.OutlineNumber;
+			string outlineNumber = CreateOutlineNumber(refNode.OutlineNumber.Substring(0, Math.Max(0, refNode.OutlineNumber.LastIndexOf('.'))), metaObject.PrimaryKeyId.Value);
 
 			using (TransactionScope p = DataContext.Current.BeginTransaction())
 			{
@@ -585,7 +583,7 @@ namespace Mediachase.Velbero.Data.Services
 
 			// The trailing dot keeps siblings with a longer number out. Without it, "1.2" would
 			// also match "1.23". The level filter further excludes the node itself.
-			return MetaObject.GetTotalCount(treeMetaClass, new FilterElement[] { CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId), new FilterElement("OutlineNumber", FilterElementType.BeginsWith, node.OutlineNumber + "."), new FilterElement("OutlineLevel", FilterElementType.GreaterThan, node.OutlineLevel) });
+			return MetaObject.GetTotalCount(treeMetaClass, new FilterElement[] { CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId), new FilterElement("OutlineNumber", FilterElementType.StartsWith, node.OutlineNumber + "."), new FilterElement("OutlineLevel", FilterElementType.Greater, node.OutlineLevel) });
 		}
 
 		public static int GetAllChildNodeCount(MetaObject ownerMetaObject)
@@ -1073,7 +1071,7 @@ namespace Mediachase.Velbero.Data.Services
 			MetaClass treeMetaClass = treeOwnerMetaClass;
 			// Results come in display order when scope indexing is on, and in path order
 			// otherwise.
-			TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId), new FilterElement("OutlineNumber", FilterElementType.BeginsWith, node.OutlineNumber + "."), new FilterElement("OutlineLevel", FilterElementType.GreaterThan, node.OutlineLevel) }), treeClassInfo.UseScopeIndex ? CreateSortingByIndex() : CreateSortingByOutlineNumber());
+			TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId), new FilterElement("OutlineNumber", FilterElementType.StartsWith, node.OutlineNumber + "."), new FilterElement("OutlineLevel", FilterElementType.Greater, node.OutlineLevel) }), treeClassInfo.UseScopeIndex ? CreateSortingByIndex() : CreateSortingByOutlineNumber());
 
 			return nodes;
 		}
@@ -1183,7 +1181,7 @@ namespace Mediachase.Velbero.Data.Services
 				// The candidates are siblings only: same level, same parent, same scope, and a
 				// higher ScopeIndex. They are sorted ascending, so the first one is the node
 				// directly below.
-				TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { FilterElement.EqualElement("OutlineLevel", node.OutlineLevel), node.ParentId == null ? FilterElement.IsNullElement("ParentId") : FilterElement.EqualElement("ParentId", node.ParentId), new FilterElement("ScopeIndex", FilterElementType.GreaterThan, node.ScopeIndex.Value), CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId) }), CreateSortingByIndex());
+				TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { FilterElement.EqualElement("OutlineLevel", node.OutlineLevel), node.ParentId == null ? FilterElement.IsNullElement("ParentId") : FilterElement.EqualElement("ParentId", node.ParentId), new FilterElement("ScopeIndex", FilterElementType.Greater, node.ScopeIndex.Value), CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId) }), CreateSortingByIndex());
 
 				// The node is already the last among its siblings. Nothing is changed and false
 				// tells the caller so.
@@ -1261,7 +1259,7 @@ namespace Mediachase.Velbero.Data.Services
 				MetaClass treeMetaClass = treeOwnerMetaClass;
 				// These are siblings with a lower ScopeIndex, sorted ascending. The last one is
 				// therefore the sibling directly above.
-				TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { FilterElement.EqualElement("OutlineLevel", node.OutlineLevel), node.ParentId == null ? FilterElement.IsNullElement("ParentId") : FilterElement.EqualElement("ParentId", node.ParentId), new FilterElement("ScopeIndex", FilterElementType.LessThan, node.ScopeIndex.Value), CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId) }), CreateSortingByIndex());
+				TreeNode[] nodes = TreeNode.List(treeMetaClass, new FilterElementCollection(new FilterElement[] { FilterElement.EqualElement("OutlineLevel", node.OutlineLevel), node.ParentId == null ? FilterElement.IsNullElement("ParentId") : FilterElement.EqualElement("ParentId", node.ParentId), new FilterElement("ScopeIndex", FilterElementType.Less, node.ScopeIndex.Value), CreateScopeFilter(treeOwnerMetaClass, node.ScopeObjectId) }), CreateSortingByIndex());
 
 				// The node is already the first among its siblings, so the method returns false
 				// without touching any rows.

@@ -214,7 +214,7 @@ namespace Mediachase.Velbero.Data.Services
 
 				foreach (TreeNode treeNode in _childNodes)
 				{
-					if (treeNode.InnerObject.ObjectState != MetaObjectState.Saved)
+					if (treeNode.InnerObject.ObjectState != MetaObjectState.Unchanged)
 						return true;
 				}
 
@@ -502,11 +502,11 @@ namespace Mediachase.Velbero.Data.Services
 				// at 5 with 2 descendants gives 8.
 				newTreeNode.ScopeIndex = refTreeNode.ScopeIndex.Value + 1 + childCount;
 
-				// Only the in-memory siblings after the new node are shifted, each by the size of
-				// the reference subtree plus one.
+				// Only the in-memory siblings after the new node are shifted, each by one: the
+				// place the new node takes.
 				for (int i = refIndex + 2; i < _childNodes.Count; i++)
 				{
-					_childNodes[i].ScopeIndex = _childNodes[i].ScopeIndex + 1 + childCount;
+					_childNodes[i].ScopeIndex = _childNodes[i].ScopeIndex + 1;
 				}
 			}
 			else

@@ -184,6 +184,7 @@ namespace Mediachase.Velbero.Data.Meta
 					case FilterElementType.In:
 					case FilterElementType.NotIn:
 					case FilterElementType.Like:
+					case FilterElementType.NotLike:
 					case FilterElementType.Exists:
 					case FilterElementType.NotExists:
 					case FilterElementType.Custom:
@@ -266,7 +267,7 @@ namespace Mediachase.Velbero.Data.Meta
 					foreach (object o in (IEnumerable)srcItem.Value)
 					{
 						if (!first)
-							sb.Append(" AND ");
+							sb.Append(" OR ");
 						else
 							first = false;
 						sb.AppendFormat("[Id] = {0}", ToSqlLiteral(o));

@@ -46,10 +46,9 @@ namespace Mediachase.Velbero.Data.Sql
                 WriteExtendedTableDelete(extTable);
             }
 
-            // With a key-only primary table, the primary row itself is never deleted, yet the
-            // extension deletes still refer to @key. That parameter is only added by
-            // WritePrimaryTableDelete.
-            if (TableConfig.Primary.Columns.Count > 1)
+            // The primary row goes last, also when its table holds the key only; its delete adds
+            // the @key parameter that the extension deletes refer to.
+            if (TableConfig.Primary.Columns.Count > 0)
             {
                 WritePrimaryTableDelete();
             }

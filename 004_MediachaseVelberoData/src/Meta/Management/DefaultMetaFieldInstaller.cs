@@ -544,7 +544,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 						dateVal.Params.Add("FieldName", field.Name);
 						dateVal.Params.Add("AllowNull", field.IsNullable.ToString());
 						if (field.Attributes.ContainsKey("MaxValue"))
-							dateVal.Params.Add("MaxLength", field.Attributes["MaxValue"].ToString());
+							dateVal.Params.Add("MaxValue", field.Attributes["MaxValue"].ToString());
 						if (field.Attributes.ContainsKey("MinValue"))
 							dateVal.Params.Add("MinValue", field.Attributes["MinValue"].ToString());
 						owner.Validators.Add(dateVal);
@@ -556,7 +556,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 						doubleVal.Params.Add("FieldName", field.Name);
 						doubleVal.Params.Add("AllowNull", field.IsNullable.ToString());
 						if (field.Attributes.ContainsKey("MaxValue"))
-							doubleVal.Params.Add("MaxLength", field.Attributes["MaxValue"].ToString());
+							doubleVal.Params.Add("MaxValue", field.Attributes["MaxValue"].ToString());
 						if (field.Attributes.ContainsKey("MinValue"))
 							doubleVal.Params.Add("MinValue", field.Attributes["MinValue"].ToString());
 						owner.Validators.Add(doubleVal);
@@ -781,7 +781,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 		private void CleanUpIdentifierTable(string tableSourceName, string columnSourceName)
 		{
 			StringBuilder sql = new StringBuilder(255);
-			sql.AppendFormat("DELETE FROM [mcmd_MetaIdentifier] WHERE [Id] IN (SELECT [{1}] FROM [{0}])"
+			sql.AppendFormat("DELETE FROM [mcmd_MetaIdentifier] WHERE [IdentifierId] IN (SELECT [{1}] FROM [{0}])"
 				, tableSourceName.Replace("]", "]]"), columnSourceName.Replace("]", "]]"));
 			SqlHelper.ExecuteNonQuery(SqlContext.Current, CommandType.Text, sql.ToString());
 		}

@@ -1,7 +1,6 @@
 namespace Mediachase.Velbero.Data.Meta.Management
 {
 	using System;
-	using System.Collections.Specialized;
 	using System.Xml.Serialization;
 
 	#region class: MetaFieldDataSource

@@ -171,7 +171,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 			foreach (MetaField mf in refs)
 			{
 				path.Add(mf);
-				MetaClass nextClass = mf.ReferenceToMetaClass;
+				MetaClass nextClass = mf.Owner;
 				if (nextClass == destMetaClass)
 				{
 					foundItems.Add(path.ToArray());

@@ -387,9 +387,9 @@ namespace Mediachase.Velbero.Data.Meta.Management
                         {
                             if (sources[i][k].Source == retVal[z].Source)
                             {
-                                // This assigns Type on the shared element instance copied from the
-                                // first source, so that source's element is changed too.
-                                retVal[z].Type = sources[i][k].Type;
+                                // The later element takes the place of the earlier one, so the
+                                // sources themselves, such as the view's sorting, stay as they are.
+                                retVal[z] = sources[i][k];
                                 canAdd = false;
                                 break;
                             }
