@@ -1,5 +1,6 @@
 using System.IO;
 using System.Xml;
+using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using Mediachase.Velbero.Data.Meta;
@@ -61,10 +62,20 @@ namespace Mediachase.Velbero.Data
 		#endregion
 
 		#region Implementation
+		/// <summary>
+		/// A value cut out of a larger document (an attribute value) may use the xsi and xsd
+		/// prefixes that the document declared, so both are declared for the parse.
+		/// </summary>
 		private static object Deserialize(XmlSerializer serializer, string data)
 		{
-			using (StringReader reader = new StringReader(data))
+			XmlNamespaceManager namespaces = new XmlNamespaceManager(new NameTable());
+			namespaces.AddNamespace("xsi", XmlSchema.InstanceNamespace);
+			namespaces.AddNamespace("xsd", XmlSchema.Namespace);
+			using (XmlTextReader reader = new XmlTextReader(data, XmlNodeType.Document, new XmlParserContext(namespaces.NameTable, namespaces, null, XmlSpace.None)))
 			{
+				// As XmlSerializer reads a TextReader.
+				reader.WhitespaceHandling = WhitespaceHandling.Significant;
+				reader.Normalization = true;
 				return serializer.Deserialize(reader);
 			}
 		}

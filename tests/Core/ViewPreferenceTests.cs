@@ -30,13 +30,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Preference_SerializerRoundTrip_KeepsOrderWidthsAndLeftFilter()
+		public void Preference_SerializerRoundTrip_KeepsOrderWidthsLeftFilterAndCollapsedGroups()
 		{
 			McMetaViewPreference preference = NewPreference();
 			preference.HideMetaField("B");
 			preference.ChangeMetaFieldOrder(3, 0);
 			preference.SetMetaFieldWidth(0, 220);
 			preference.LeftFilterName = "Mine";
+			MetaViewGroupUtil.Collapse(MetaViewGroupByType.Primary, preference, "a");
 
 			string xml = McXmlSerializer.GetString<McMetaViewPreferenceSerializer, McMetaViewPreference>(preference);
 			McMetaViewPreference loaded = McXmlSerializer.GetObject<McMetaViewPreferenceSerializer, McMetaViewPreference>(xml);
@@ -46,6 +47,8 @@ namespace Tests
 			Assert.Equal(220, loaded.GetMetaFieldWidth(0, 150));
 			Assert.Equal(150, loaded.GetMetaFieldWidth(1, 150));
 			Assert.Equal("Mine", loaded.LeftFilterName);
+			// The collapsed group key (an object typed by xsi:type in the XML) comes back as a string.
+			Assert.True(MetaViewGroupUtil.IsCollapsed(MetaViewGroupByType.Primary, loaded, "a"));
 		}
 
 		/// <summary>

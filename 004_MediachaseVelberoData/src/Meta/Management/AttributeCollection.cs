@@ -25,9 +25,9 @@ namespace Mediachase.Velbero.Data.Meta.Management
             public XmlSerializedItem(string type, string data)
             {
                 Type = type;
-                // The xsi: prefix is removed from the stored markup so that it can be written back
-                // raw and parsed again without that namespace declaration.
-                this.Data = data.Replace("xsi:", "");
+                // The markup may use the xsi and xsd prefixes of the document it came from;
+                // McXmlSerializer declares them when it parses the value.
+                this.Data = data;
             }
         }
 
