@@ -198,11 +198,22 @@ CREATE TABLE [dbo].[mcweb_MetaViewPreference] (
 )
 GO
 
+-- Base rights of the security service (005): SecurityServiceInstaller registers the inheritable
+-- ones on each secured class and relates its cls_<Class>_Rights table to this one by BaseRightUid.
+CREATE TABLE [dbo].[mcweb_BaseRights] (
+	[BaseRightUid] uniqueidentifier NOT NULL,
+	[BaseRightName] nvarchar(50) NOT NULL,
+	[FriendlyName] nvarchar(50) NOT NULL,
+	[IsInheritable] bit NOT NULL,
+	CONSTRAINT [PK_mcweb_BaseRights] PRIMARY KEY ([BaseRightUid])
+)
+GO
+
 ---------------------------------------------------------------------------------------------------
 -- Data the code needs: the meta model version row and the built-in field types
 -- (the names of MetaFieldType's constants; McDataType: Integer 0, DateTime 1, Guid 2, Double 3,
 -- Currency 4, Boolean 5, String 6, File 7, Reference 9, ReferencedField 10, BackReference 11,
--- Card 12, Link 14, Aggregation 15).
+-- Enum 8, Card 12, Link 14, Aggregation 15).
 ---------------------------------------------------------------------------------------------------
 
 INSERT INTO [dbo].[mcmd_MetaModelVersionId] ([VersionId]) VALUES (NEWID())
@@ -228,6 +239,21 @@ INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType]) VA
 INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType]) VALUES (N'Card', N'Card', 12)
 INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType]) VALUES (N'Link', N'Link', 14)
 INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType]) VALUES (N'Aggregation', N'Aggregation', 15)
+
+-- The security service (005): the rights that Security names (RightCreate ... RightAdmin); the
+-- enum RightValue of every right column, whose item ids are the values of Security.Rights
+-- (None 1, Allow 2, Forbid 3), and the multivalue enum PrincipalType of the roles' PermittedTypes.
+INSERT INTO [dbo].[mcweb_BaseRights] ([BaseRightUid], [BaseRightName], [FriendlyName], [IsInheritable]) VALUES (NEWID(), N'Create', N'Create', 1)
+INSERT INTO [dbo].[mcweb_BaseRights] ([BaseRightUid], [BaseRightName], [FriendlyName], [IsInheritable]) VALUES (NEWID(), N'Read', N'Read', 1)
+INSERT INTO [dbo].[mcweb_BaseRights] ([BaseRightUid], [BaseRightName], [FriendlyName], [IsInheritable]) VALUES (NEWID(), N'Write', N'Write', 1)
+INSERT INTO [dbo].[mcweb_BaseRights] ([BaseRightUid], [BaseRightName], [FriendlyName], [IsInheritable]) VALUES (NEWID(), N'Delete', N'Delete', 1)
+INSERT INTO [dbo].[mcweb_BaseRights] ([BaseRightUid], [BaseRightName], [FriendlyName], [IsInheritable]) VALUES (NEWID(), N'Admin', N'Admin', 1)
+INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType]) VALUES (N'RightValue', N'RightValue', 8)
+INSERT INTO [dbo].[mcmd_MetaFieldType] ([Name], [FriendlyName], [McDataType], [XSAttributes]) VALUES (N'PrincipalType', N'PrincipalType', 8,
+	N'<?xml version="1.0"?><AttributeCollection><Attr><Name>MultiValue</Name><Type>System.Boolean, mscorlib</Type><Value><boolean>true</boolean></Value></Attr></AttributeCollection>')
+INSERT INTO [dbo].[mcmd_MetaEnum] ([Id], [TypeName], [FriendlyName], [OrderId]) VALUES (1, N'RightValue', N'None', 1)
+INSERT INTO [dbo].[mcmd_MetaEnum] ([Id], [TypeName], [FriendlyName], [OrderId]) VALUES (2, N'RightValue', N'Allow', 2)
+INSERT INTO [dbo].[mcmd_MetaEnum] ([Id], [TypeName], [FriendlyName], [OrderId]) VALUES (3, N'RightValue', N'Forbid', 3)
 GO
 
 ---------------------------------------------------------------------------------------------------

@@ -139,7 +139,7 @@ namespace Tests
 				}
 
 				// Tables and columns named in SQL text.
-				foreach (Match m in Regex.Matches(text, @"GetTable\(""(mc\w+_\w+)""\)|(?:FROM|UPDATE|INTO)\s+\[?(mc\w+_\w+)\]?"))
+				foreach (Match m in Regex.Matches(text, @"(?:GetTable\(|Tables\[)""(mc\w+_\w+)""[)\]]|(?:FROM|UPDATE|INTO)\s+\[?(mc\w+_\w+)\]?"))
 					checkColumn(where, m.Groups[1].Value + m.Groups[2].Value, null);
 				foreach (Match m in Regex.Matches(text, @"\[?(mc\w+_\w+)\]?\s+WHERE\s+\[(\w+)\]|SELECT\s+\[(\w+)\]\s+FROM\s+\[?(mc\w+_\w+)"))
 					checkColumn(where, m.Groups[1].Value + m.Groups[4].Value, m.Groups[2].Value + m.Groups[3].Value);
