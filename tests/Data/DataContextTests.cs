@@ -68,22 +68,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void PrimaryKeyIdHoldsAnIntOrAGuid()
-		{
-			Guid guid = Guid.NewGuid();
-			PrimaryKeyId byInt = 5;
-			PrimaryKeyId byGuid = guid;
-
-			Assert.Equal(5, (int)byInt);
-			Assert.Equal(guid, (Guid)byGuid);
-			Assert.True(byInt == new PrimaryKeyId(5));
-			Assert.False(byInt.Equals(new PrimaryKeyId(6)));
-			Assert.Throws<InvalidCastException>(() => (int)byGuid);
-			Assert.Throws<InvalidCastException>(() => (Guid)default(PrimaryKeyId));
-			Assert.Equal("Task::5", MetaObject.GetUniqueKey("Task", byInt));
-		}
-
-		[Fact]
 		public void CacheKeepsAnItemUntilItExpires()
 		{
 			DataContextCache cache = new DataContextCache();

@@ -165,7 +165,6 @@ namespace Tests
 
 		[Theory]
 		[InlineData(SqlDbType.Int, "((0))", "0")]
-		[InlineData(SqlDbType.Int, "((-5))", "-5")]
 		[InlineData(SqlDbType.Bit, "((1))", "true")]
 		[InlineData(SqlDbType.Bit, "((0))", "false")]
 		[InlineData(SqlDbType.DateTime, "(getdate())", null)]

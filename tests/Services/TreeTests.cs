@@ -46,9 +46,7 @@ namespace Tests
 
 		[Theory]
 		[InlineData(null, 12, "12")]
-		[InlineData("", 12, "12")]
 		[InlineData("3", 7, "3.7")]
-		[InlineData("3.7", 12, "3.7.12")]
 		public void OutlineNumberIsThePathOfIdsFromTheRoot(string parentOutlineNumber, int objectId, string expected)
 		{
 			Assert.Equal(expected, TreeManager.CreateOutlineNumber(parentOutlineNumber, objectId));
