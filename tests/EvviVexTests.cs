@@ -9,17 +9,26 @@ using Xunit;
 
 namespace Tests
 {
-	public class ProgramTests
+	public class ProgramTests: IDisposable
 	{
 		private const string XmlObjectType = "Mediachase.Velbero.ObjectModel.XmlObject, Mediachase.Velbero.ObjectModel";
 
-		// Templates are pages in the program's folder; each test writes its own.
-		private static string WriteTemplate(string body)
+		private string _template;
+
+		// Templates are pages in the program's folder; each test writes its own and removes it.
+		private string WriteTemplate(string body)
 		{
 			string name = "T" + Guid.NewGuid().ToString("N") + ".aspx";
-			File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name),
+			_template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+			File.WriteAllText(_template,
 				"<%@ Page Language=\"C#\" %><%@ Import Namespace=\"System.Collections.Specialized\" %><%@ Import Namespace=\"System.Runtime.Remoting.Messaging\" %>" + body);
 			return name;
+		}
+
+		public void Dispose()
+		{
+			if (_template != null)
+				File.Delete(_template);
 		}
 
 		private static string WriteSpec(string dir, string generatorAttributes, string template)
