@@ -332,7 +332,7 @@ namespace Mediachase.Velbero.Data.Meta
 		#region Delete
 		/// <summary>
 		/// Deletes the object: the binders remove what the fields keep in other tables (files,
-		/// identifiers, cards, aggregation elements), then the row is deleted.
+		/// cards, aggregation elements), then the row is deleted, then its identifier items.
 		/// </summary>
 		public virtual void Delete()
 		{
@@ -340,18 +340,32 @@ namespace Mediachase.Velbero.Data.Meta
 			{
 				TriggerManager.Register(this);
 
+				// The row refers to its identifier items (by a foreign key), so they go after the
+				// row; what refers to the row (aggregation elements, cards) goes before it.
+				List<MetaObjectProperty> identifiers = new List<MetaObjectProperty>();
 				foreach (MetaObjectProperty property in this.Properties)
 				{
-					IMetaObjectPropertyBinder binder = GetBinder(property);
-					if (binder != null)
-						binder.Delete(this, property, _row);
+					if (property.GetMetaType().GetOriginalMetaType().McDataType == McDataType.Identifier)
+						identifiers.Add(property);
+					else
+						DeleteProperty(property);
 				}
 
 				_row.Delete();
 				_isDeleted = true;
 
+				foreach (MetaObjectProperty property in identifiers)
+					DeleteProperty(property);
+
 				scope.Commit();
 			}
+		}
+
+		private void DeleteProperty(MetaObjectProperty property)
+		{
+			IMetaObjectPropertyBinder binder = GetBinder(property);
+			if (binder != null)
+				binder.Delete(this, property, _row);
 		}
 		#endregion
 
