@@ -206,7 +206,7 @@ namespace Mediachase.Velbero.Core
 						else if (node.Name == "remove")
 						{
 							foreach (XmlNode childNode in parentNode.SelectNodes(String.Format(CultureInfo.InvariantCulture, ".//*[@id='{0}']", ObjectLayout.GetAttrValue(node, "nodeId"))))
-								parentNode.RemoveChild(childNode);
+								childNode.ParentNode.RemoveChild(childNode);
 						}
 						else if (node.Name == "add")
 						{
@@ -218,6 +218,8 @@ namespace Mediachase.Velbero.Core
 								currentBeforeAfter = parentNode.SelectSingleNode(String.Format(CultureInfo.InvariantCulture, ".//*[@id='{0}']", afterId));
 							else if (beforeId.Length > 0)
 								currentBeforeAfter = parentNode.SelectSingleNode(String.Format(CultureInfo.InvariantCulture, ".//*[@id='{0}']", beforeId));
+							// A found anchor may lie below the target: insert beside it, in its own parent.
+							XmlNode insertParent = currentBeforeAfter != null ? currentBeforeAfter.ParentNode : parentNode;
 
 							foreach (XmlNode childNode in node.ChildNodes)
 							{
@@ -226,9 +228,9 @@ namespace Mediachase.Velbero.Core
 								// is not found, InsertAfter with a null reference puts the first
 								// child at the start.
 								if (afterId.Length > 0)
-									currentBeforeAfter = parentNode.InsertAfter(doc.ImportNode(childNode, true), currentBeforeAfter);
+									currentBeforeAfter = insertParent.InsertAfter(doc.ImportNode(childNode, true), currentBeforeAfter);
 								else if (beforeId.Length > 0)
-									parentNode.InsertBefore(doc.ImportNode(childNode, true), currentBeforeAfter);
+									insertParent.InsertBefore(doc.ImportNode(childNode, true), currentBeforeAfter);
 								else
 									parentNode.AppendChild(doc.ImportNode(childNode, true));
 							}

@@ -47,6 +47,18 @@ namespace Tests
 			Assert.Equal(expected, doc.OuterXml);
 		}
 
+		[Fact]
+		public void GetLayout_RemovesAndInsertsBesideNestedElements()
+		{
+			string apps = WriteApps(null,
+				"Core/Layout/ObjectEdit.@.xml", "<Layout><add><Body id='Body'><Block id='A'/><Block id='B'/></Body></add></Layout>",
+				"Extra/Layout/ObjectEdit.Task.xml", "<Layout><remove nodeId='A'/><add afterId='B'><Block id='C'/></add><add beforeId='B'><Block id='D'/></add></Layout>");
+
+			XmlDocument doc = (XmlDocument)ObjectLayout.GetLayout(apps, LayoutType.ObjectEdit, "Task", "Page");
+
+			Assert.Equal("<Layout><Body id=\"Body\"><Block id=\"D\" /><Block id=\"B\" /><Block id=\"C\" /></Body></Layout>", doc.OuterXml);
+		}
+
 		/// <summary>
 		/// Name parts compare by position, ignoring case; "@" on either side matches any part and
 		/// extra parts are ignored. Files come sorted by name.
