@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta.Management;
@@ -63,6 +65,17 @@ namespace Tests
 
 			DataContext.Current = context;
 			return context;
+		}
+
+		/// <summary>
+		/// Opens a transaction on the current context without a server: the scopes that the code
+		/// begins join it, so model edits and saves run in memory up to their first SQL command.
+		/// </summary>
+		public static void OpenTransaction()
+		{
+			SqlTransactionScope scope = (SqlTransactionScope)FormatterServices.GetUninitializedObject(typeof(SqlTransactionScope));
+			typeof(SqlTransactionScope).GetField("_callbacks", Private).SetValue(scope, new List<SqlTransactionCallback>());
+			typeof(SqlContext).GetField("_transactionScope", Private).SetValue(SqlContext.Current, scope);
 		}
 
 		/// <summary>

@@ -72,6 +72,8 @@ namespace Tests
 			Assert.Same(owner, owner.GetService<StateMachineService>().Owner);
 			Assert.Same(owner, owner.GetService<TreeService>().Owner);
 			Assert.Same(owner, owner.GetService<CommentService>().Owner);
+			Assert.Same(owner, owner.GetService<ChangeDetectionService>().Owner);
+			Assert.Same(owner, owner.GetService<HistoryService>().Owner);
 			Assert.Equal(ServiceActivationType.OnSave, BusinessObjectServiceManager.GetRegisteredService(StateMachineService.ServiceName).ActivationType);
 			foreach (BuilderHandlerElement handler in section.BuilderHandlers)
 				Assert.IsAssignableFrom<IBusinessObjectBuilderHandler>(AssemblyUtil.LoadObject(handler.Type));

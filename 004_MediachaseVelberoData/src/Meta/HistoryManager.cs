@@ -203,11 +203,19 @@ namespace Mediachase.Velbero.Data.Meta
 		{
 			// The history class mirrors the owner's fields: every supported field added to a class
 			// that has the "McHistory" service gets a matching field, marked as a system field.
-			if (BusinessObjectServiceManager.IsServiceInstalled(e.MetaClass, "McHistory") &&
-				IsSupportedField(e.MetaField))
+			if (BusinessObjectServiceManager.IsServiceInstalled(e.MetaClass, "McHistory"))
+				CreateHistoryField(GetHistoryMetaClass(e.MetaClass), e.MetaField);
+		}
+
+		/// <summary>
+		/// Copies a supported field to the history class as a system field. HistoryServiceInstaller
+		/// copies the fields that the class already has with it.
+		/// </summary>
+		internal static void CreateHistoryField(MetaClass historyMetaClass, MetaField srcMetaField)
+		{
+			if (IsSupportedField(srcMetaField))
 			{
-				MetaClass historyMetaClass = GetHistoryMetaClass(e.MetaClass);
-				MetaField historyField = historyMetaClass.CreateMetaField(e.MetaField);
+				MetaField historyField = historyMetaClass.CreateMetaField(srcMetaField);
 				historyField.Attributes.Add("IsSystem", true);
 			}
 		}
