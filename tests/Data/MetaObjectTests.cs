@@ -98,6 +98,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheLayoutFollowsFieldsAddedAndRemoved()
+		{
+			string before = InMemoryModel.CaptureSelect(() => MetaObject.List(_task)).ToString();
+			MetaField ownerTitle = InMemoryModel.Field("OwnerTitle", MetaFieldType.ReferencedField, true);
+			ownerTitle.Attributes.Add("MetaClassName", "Task");
+			ownerTitle.Attributes.Add("MetaFieldName", "Title");
+			ownerTitle.Attributes.Add("RefName", "OwnerId");
+			ownerTitle.DataSource.Table = "cls_Task";
+			ownerTitle.DataSource.Columns.Add("TaskTitle");
+			_task.Fields.Add(ownerTitle);
+			_task.Fields.Remove(_task.Fields["Attachment"]);
+
+			string after = InMemoryModel.CaptureSelect(() => MetaObject.List(_task)).ToString();
+			Assert.Contains("[mcmd_MetaFile]", before);
+			Assert.DoesNotContain("[mcmd_MetaFile]", after);
+			Assert.Contains("AS [OwnerTitle]", after);
+			Assert.Null(new MetaObject(_task).Properties["OwnerTitle"].Value);
+		}
+
+		[Fact]
 		public void ListFiltersOnTheFieldsColumnsAndSorts()
 		{
 			SqlScript select = InMemoryModel.CaptureSelect(() => MetaObject.List(_task,

@@ -6,7 +6,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 	/// <summary>
 	/// Implements a strongly typed collection of the <see cref="MetaField"/> objects of one meta class.
 	/// Every field added becomes owned by that class; adding and removing fields marks the
-	/// collection changed.
+	/// collection changed and resets the class's cached table layout.
 	/// </summary>
 	[Serializable]
 	public class MetaFieldCollection : System.Collections.CollectionBase, IChangeTracking
@@ -120,11 +120,13 @@ namespace Mediachase.Velbero.Data.Meta.Management
 		protected override void OnInsertComplete(int index, object value)
 		{
 			((MetaField)value).Owner = _owner;
+			_owner.ResetTableConfig();
 			_isChanged = true;
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
 		{
+			_owner.ResetTableConfig();
 			_isChanged = true;
 		}
 
