@@ -829,6 +829,8 @@ namespace Mediachase.Velbero.Data.Sql
 				// too. Because the state is still Added and not Unchanged, the indexer does not
 				// switch it to Modified.
 				PrimaryKeyId = DataHelper.Insert(Config, CreateValueList());
+				// The row now exists, so a later change updates it instead of inserting it again.
+				_state = DataRowState.Unchanged;
 			}
 		}
 
