@@ -44,6 +44,7 @@ namespace Tests
 			model.RegisteredTypes.Add(new MetaFieldType(MetaFieldType.ReferencedField, McDataType.ReferencedField));
 			model.RegisteredTypes.Add(new MetaFieldType(MetaFieldType.BackReference, McDataType.BackReference));
 			model.RegisteredTypes.Add(new MetaFieldType(MetaFieldType.File, McDataType.File));
+			model.RegisteredTypes.Add(new MetaFieldType(MetaFieldType.Link, McDataType.Link));
 			return model;
 		}
 

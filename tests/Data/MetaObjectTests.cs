@@ -161,6 +161,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AFilterOnALinkedFieldKeepsItsValueAsAParameter()
+		{
+			MetaField link = InMemoryModel.Field("Link", MetaFieldType.Link, true);
+			link.DataSource.Columns.Add("Link");
+			_task.Fields.Add(link);
+			InMemoryModel.Use(_model, InMemoryModel.Table("cls_Task", "TaskId", InMemoryModel.Col("TaskTitle", SqlDbType.NVarChar), InMemoryModel.Col("Link", SqlDbType.Int)));
+
+			SqlScript select = InMemoryModel.CaptureSelect(() => MetaObject.List(_task, FilterElement.EqualElement("Title", "abc"), FilterElement.EqualElement("Link:MetaClassName", "Task")));
+
+			Assert.Contains("WHERE ([t01].[TaskTitle]=@Param0) AND ([t01].[Link]IN (SELECT [LinkId] FROM mcmd_MetaLink WHERE ([MetaClassName]=@Link0Param0)))", select.ToString());
+			Assert.Equal(new object[] { "@Param0", "abc", "@Link0Param0", "Task" },
+				new object[] { select.Parameters[0].ParameterName, select.Parameters[0].Value, select.Parameters[1].ParameterName, select.Parameters[1].Value });
+		}
+
+		[Fact]
 		public void MultiValueEnumsMatchObjectsWithAnyOfTheValues()
 		{
 			MetaFieldType tags = new MetaFieldType("Tags", McDataType.Enum);

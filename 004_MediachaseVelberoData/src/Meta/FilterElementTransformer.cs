@@ -16,6 +16,7 @@ namespace Mediachase.Velbero.Data.Meta
 		MetaClass _ownerMetaClass = null;
 		FilterElementCollection _mcFilters = new FilterElementCollection();
 		FilterElementCollection _rowFilters = new FilterElementCollection();
+		int _linkFilterCount = 0;
 
 		public FilterElementTransformer()
 		{
@@ -292,10 +293,13 @@ namespace Mediachase.Velbero.Data.Meta
 			if (mi != null && mi.IsLink && !string.IsNullOrEmpty(valueSource))
 			{
 				// The original operator and value apply to the linked field inside the subquery;
-				// the outer filter is always In.
+				// the outer filter is always In. The value stays a parameter, named apart from the
+				// outer builder's, which takes it with the subquery.
 				retValType = FilterElementType.In;
 				FilterElement fe = new FilterElement(valueSource, type, retValOp);
-				valueOperand = string.Format("SELECT [LinkId] FROM mcmd_MetaLink WHERE {0}", SelectCommandBuilder.GetFilterElementString(fe));
+				SelectCommandBuilderParameter subquery = new SelectCommandBuilderParameter();
+				subquery.Query = string.Format("SELECT [LinkId] FROM mcmd_MetaLink WHERE {0}", SelectCommandBuilder.GetFilterElementString(fe, "@Link" + _linkFilterCount++ + "Param", subquery.Parameters));
+				valueOperand = subquery;
 			}
 
 

@@ -109,6 +109,10 @@ namespace Mediachase.Velbero.Data.Sql
 		/// after main query (in postfix order)
 		/// </summary>
 		private StringCollection _spBodyPostfix = new StringCollection();
+		/// <summary>
+		/// The start of the parameter names, followed by the parameter's number
+		/// </summary>
+		private string _parameterPrefix = "@Param";
 
 
 		/// <summary>
@@ -795,7 +799,7 @@ namespace Mediachase.Velbero.Data.Sql
 			else
 			{
 				// Write Param Value
-				string pName = String.Format(CultureInfo.InvariantCulture, "@Param{0}", Script.Parameters.Count);
+				string pName = String.Format(CultureInfo.InvariantCulture, "{0}{1}", _parameterPrefix, Script.Parameters.Count);
 				
 				//handle special cases for string filter types
 				if (filterValue is String)
@@ -836,6 +840,21 @@ namespace Mediachase.Velbero.Data.Sql
 		{
 			SelectCommandBuilder builder = new SelectCommandBuilder();
 			builder.WriteFilterElement(element);
+
+			return builder.InnerBuilder.ToString();
+		}
+
+		/// <summary>
+		/// Gets the actual instruction of WHERE element and adds its parameters, named with the
+		/// prefix given instead of "@Param", to the list.
+		/// </summary>
+		public static string GetFilterElementString(FilterElement element, string parameterPrefix, SqlParameterList parameters)
+		{
+			SelectCommandBuilder builder = new SelectCommandBuilder();
+			builder._parameterPrefix = parameterPrefix;
+			builder.WriteFilterElement(element);
+			foreach (SqlParameter param in builder.Script.Parameters)
+				parameters.Add(param);
 
 			return builder.InnerBuilder.ToString();
 		}
@@ -988,7 +1007,7 @@ namespace Mediachase.Velbero.Data.Sql
 								builder.Append(item);
 								builder.Append(',');
 							}
-							string variableName = String.Format("@Param{0}", this.Script.Parameters.Count);
+							string variableName = String.Format("{0}{1}", _parameterPrefix, this.Script.Parameters.Count);
 							this.Script.Parameters.Add(new SqlParameter(variableName, builder.ToString()));
 							InnerBuilder.Append("SELECT Item FROM Split(");
 							InnerBuilder.Append(variableName);
