@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
@@ -115,6 +116,26 @@ namespace Tests
 			Assert.DoesNotContain("[mcmd_MetaFile]", after);
 			Assert.Contains("AS [OwnerTitle]", after);
 			Assert.Null(new MetaObject(_task).Properties["OwnerTitle"].Value);
+		}
+
+		[Fact]
+		public void ClearingAnIdentifierOrALinkOnlyClearsTheColumnBeforeTheRowIsUpdated()
+		{
+			_model.RegisteredTypes.Add(new MetaFieldType("Number", McDataType.Identifier));
+			MetaClass order = InMemoryModel.AddClass(_model, "Order", InMemoryModel.Field("Number", "Number", true), InMemoryModel.Field("Link", MetaFieldType.Link, true));
+			InMemoryModel.Use(_model, InMemoryModel.Table("cls_Order", "OrderId", InMemoryModel.Col("Number", SqlDbType.Int), InMemoryModel.Col("Link", SqlDbType.Int)));
+			CustomTableRow row = new CustomTableRow(order.GetTableConfig());
+			row.Load(new Dictionary<string, object> { { "OrderId", 7 }, { "Number", 5 }, { "Number_MetaIdentifier_StringValue", "O-5" } });
+			MetaObject item = new MetaObject(order, row);
+			row["Link"] = 3;
+			item.Properties["Number"].Value = null;
+
+			// The items go after the row lets go of them (Save); deleting them here reached for the server.
+			DefaultMetaObjectPropertyBinder binder = new DefaultMetaObjectPropertyBinder();
+			binder.PreSave(item, item.Properties["Number"], row);
+			binder.PreSave(item, item.Properties["Link"], row);
+
+			Assert.Equal(new object[] { null, null }, new object[] { row["Number"], row["Link"] });
 		}
 
 		[Fact]

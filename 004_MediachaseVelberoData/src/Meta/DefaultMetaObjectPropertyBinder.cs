@@ -437,12 +437,10 @@ namespace Mediachase.Velbero.Data.Meta
 			int? dbLink = (int?)rowSource[columnName];
 
 			// Удаляем ссылку - пользователь присвоил значение null
+			// (MetaObject.Save deletes the link item once the row is updated)
 			if(((MetaLink)value).IsEmpty)
 			{
 				rowSource[columnName] = null;
-
-				if (dbLink != null)
-					mcmd_MetaLinkRow.Delete((int)dbLink); 
 			}
 				// Изменяем ссылку
 			else if(((IChangeTracking)value).IsChanged)
@@ -526,14 +524,10 @@ namespace Mediachase.Velbero.Data.Meta
 		private void SaveIdentifier(MetaField field, CustomTableRow rowSource, object value)
 		{
 			string columnName = field.DataSource.Columns[0];
-			// A null value or a MetaIdentifierValue without a value deletes the identifier item
-			// and clears the column.
+			// A null value or a MetaIdentifierValue without a value clears the column; MetaObject.Save
+			// deletes the identifier item once the row is updated.
 			if (value == null || (value is MetaIdentifierValue && ((MetaIdentifierValue)value).Value == null)) // Empty MetaIdentifierValue
 			{
-				if(rowSource[columnName] != null)
-				{
-					MetaIdentifier.DeleteItem((int)rowSource[columnName]);
-				}
 				rowSource[columnName] = null;
 			}
 			else if (value is MetaIdentifierValue)

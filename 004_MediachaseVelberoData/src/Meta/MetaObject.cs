@@ -272,14 +272,31 @@ namespace Mediachase.Velbero.Data.Meta
 
 				TriggerManager.Register(this);
 
+				// The row refers to its identifier and link items by a foreign key, so an item the
+				// row lets go of is deleted after the row is updated.
+				Dictionary<MetaField, object> items = new Dictionary<MetaField, object>();
 				foreach (MetaObjectProperty property in this.Properties)
 				{
+					McDataType type = property.GetMetaType().GetOriginalMetaType().McDataType;
+					if (property.OwnerMetaObject == this && (type == McDataType.Identifier || type == McDataType.Link))
+						items.Add(property.GetMetaType(), _row[property.GetMetaType().DataSource.Columns[0]]);
+
 					IMetaObjectPropertyBinder binder = GetBinder(property);
 					if (binder != null)
 						binder.PreSave(this, property, _row);
 				}
 
 				_row.Update();
+
+				foreach (KeyValuePair<MetaField, object> item in items)
+				{
+					if (item.Value == null || _row[item.Key.DataSource.Columns[0]] != null)
+						continue;
+					if (item.Key.GetOriginalMetaType().McDataType == McDataType.Identifier)
+						MetaIdentifier.DeleteItem((int)item.Value);
+					else
+						mcmd_MetaLinkRow.Delete((int)item.Value);
+				}
 
 				// The key of a new object is known here, so PostSave can give it to the primary key
 				// property, the card and the aggregation elements.
