@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Reflection;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
+using Mediachase.Velbero.Data.Meta.Management.SqlSerialization;
 using Xunit;
 
 namespace Tests
@@ -60,6 +62,23 @@ namespace Tests
 			Assert.Single(paths);
 			Assert.Equal(new[] { _order.Fields["ContactId"] }, paths[0]);
 			Assert.Empty(MetaFieldMap.FindAllAvailableReferences("Order", "Contact"));
+		}
+
+		[Fact]
+		public void AStoredFieldMapFindsItsReferencesInTheModelBeingLoaded()
+		{
+			// While the model loads, the current context has none; reading it would start the load again.
+			DataContext.Current = new DataContext(InMemoryModel.Unreachable);
+			mcmd_MetaFieldMapRow row = new mcmd_MetaFieldMapRow();
+			row.SrcMetaClassId = 1;
+			row.DestMetaClassId = 2;
+			row.XSReferences = McXmlSerializer.GetString<List<string>>(new List<string> { "Contact::ContactId" });
+			row.XSElements = McXmlSerializer.GetString<List<string[]>>(new List<string[]>());
+
+			MetaFieldMap map = (MetaFieldMap)typeof(SqlSerializer).GetMethod("DeserializeMetaFieldMap", BindingFlags.NonPublic | BindingFlags.Static)
+				.Invoke(null, new object[] { _model, new Dictionary<int, string> { { 1, "Contact" }, { 2, "Order" } }, row });
+
+			Assert.Equal(new[] { _order.Fields["ContactId"] }, map.References);
 		}
 
 		[Fact]

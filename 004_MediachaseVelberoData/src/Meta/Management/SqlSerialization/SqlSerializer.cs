@@ -525,9 +525,13 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 
 				MetaField referenceField = null;
 
-				foreach (MetaField field in currentClass.FindReferencesTo())
+				// The references to the class are looked up in the model being loaded, as
+				// DataContext.Current.MetaModel is not set until the load ends.
+				foreach (MetaClass mc in mcManager.MetaClasses)
 				{
-					if (parts.Length == 2 && field.Name == parts[1] && field.ReferenceToMetaClassName == parts[0])
+					MetaField field = parts.Length == 2 ? mc.Fields[parts[1]] : null;
+					if (field != null && mc != currentClass && currentClass.Name == parts[0] && (string)field.Attributes["MetaClassName"] == parts[0]
+						&& mcManager.RegisteredTypes[field.TypeName].McDataType == McDataType.Reference)
 					{
 						referenceField = field;
 						break;
