@@ -39,14 +39,13 @@ namespace Mediachase.Velbero.Data
 
 				case "ThisWeek":
 				case "ThisWeekStart":
-					// The week starts on Monday. On Sunday, DayOfWeek is 0, so the result is
-					// tomorrow's Monday. Today and Now are read separately and can straddle
-					// midnight.
-					return System.DateTime.Today.AddDays(1 - (int)System.DateTime.Now.DayOfWeek);
+					// The week starts on Monday and ends on Sunday (0 in DayOfWeek). Today and Now
+					// are read separately and can straddle midnight.
+					return System.DateTime.Today.AddDays(-(((int)System.DateTime.Now.DayOfWeek + 6) % 7));
 
 				case "LastWeek":
 				case "LastWeekStart":
-					return System.DateTime.Today.AddDays(1 - (int)System.DateTime.Now.DayOfWeek - 7);
+					return System.DateTime.Today.AddDays(-(((int)System.DateTime.Now.DayOfWeek + 6) % 7) - 7);
 
 				case "ThisMonth":
 				case "ThisMonthStart":
@@ -78,7 +77,7 @@ namespace Mediachase.Velbero.Data
 					return System.DateTime.Today.AddDays(1);
 
 				case "LastWeekEnd":
-					return System.DateTime.Today.AddDays(1 - (int)System.DateTime.Now.DayOfWeek);
+					return System.DateTime.Today.AddDays(-(((int)System.DateTime.Now.DayOfWeek + 6) % 7));
 
 				case "ThisMonthEnd":
 					return System.DateTime.Today.AddDays(1);

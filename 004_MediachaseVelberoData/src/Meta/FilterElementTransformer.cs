@@ -93,14 +93,13 @@ namespace Mediachase.Velbero.Data.Meta
 					finish = DateTime.Today;
 					break;
 				case "[DateTimeThisWeek]":
-					// Sunday is 0 in DayOfWeek, so the week begins on Monday; on a Sunday start
-					// becomes tomorrow.
-					start = DateTime.Today.AddDays(1 - (int)DateTime.Now.DayOfWeek);
+					// The week begins on Monday and ends on Sunday, which is 0 in DayOfWeek.
+					start = DateTime.Today.AddDays(-(((int)DateTime.Now.DayOfWeek + 6) % 7));
 					finish = DateTime.Today.AddDays(1);
 					break;
 				case "[DateTimeLastWeek]":
-					start = DateTime.Today.AddDays(1 - (int)DateTime.Now.DayOfWeek -7);
-					finish = DateTime.Today.AddDays(1 - (int)DateTime.Now.DayOfWeek);
+					start = DateTime.Today.AddDays(-(((int)DateTime.Now.DayOfWeek + 6) % 7) -7);
+					finish = DateTime.Today.AddDays(-(((int)DateTime.Now.DayOfWeek + 6) % 7));
 					break;
 				case "[DateTimeThisMonth]":
 					start = DateTime.Today.AddDays(1 - DateTime.Now.Day);
