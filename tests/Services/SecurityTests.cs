@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Configuration;
@@ -215,6 +216,21 @@ namespace Tests
 			Assert.Equal(30, rolePrincipal.ObjectId);
 			Assert.Equal(7, rolePrincipal.PrincipalId);
 			Assert.Equal(4, rolePrincipal.RoleId);
+		}
+
+		/// <summary>
+		/// The ACL view that the read filter reads leaves the container templates (ObjectId NULL)
+		/// out: one template that forbids Read would make the filter's NOT IN false for every object.
+		/// </summary>
+		[Fact]
+		public void AclViewLeavesTheTemplatesOut()
+		{
+			MetaClass task = UseTaskModel(5).MetaClasses["Task"];
+			DataContext.Current.Cache.Insert("Task_RegisteredRights", new[] { "Read" });
+
+			string script = (string)typeof(Security).GetMethod("GetAclSqlViewScript", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { task });
+
+			Assert.Contains("FROM cls_Task_ExceptionACL" + Environment.NewLine + "WHERE ObjectId IS NOT NULL", script);
 		}
 
 		private static CustomTableRow Row(MetaClass metaClass, params object[] namesAndValues)
