@@ -296,8 +296,9 @@ namespace Mediachase.Velbero.Data.Services
 
 		/// <summary>
 		/// The static constructor hooks the query builder and the role manager the first time
-		/// Security is touched. Read filtering and role mirroring depend on Security having been
-		/// loaded before the first query or role change.
+		/// Security is touched: at the latest when the service registry registers the security
+		/// service. The query builder loads the registry before the first query of a class with
+		/// installed services; role mirroring needs it loaded before the first role change.
 		/// </summary>
 		static Security()
 		{

@@ -219,6 +219,37 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// In a new process the first query of a secured class is filtered, though nothing else has
+		/// loaded the service registry (the application's configuration) before it.
+		/// </summary>
+		[Fact]
+		public void FirstQueryOfANewProcessIsFiltered()
+		{
+			string config = Path.GetTempFileName();
+			File.WriteAllText(config, HostConfig);
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = config;
+			AppDomain process = AppDomain.CreateDomain("new process", null, setup);
+			try
+			{
+				process.DoCallBack(ListTasks);
+				Assert.Contains("@PrincipalGroupsTable", (string)process.GetData("sql"));
+			}
+			finally
+			{
+				AppDomain.Unload(process);
+				File.Delete(config);
+			}
+		}
+
+		private static void ListTasks()
+		{
+			MetaClass task = UseTaskModel(5).MetaClasses["Task"];
+			AppDomain.CurrentDomain.SetData("sql", InMemoryModel.CaptureSelect(() => MetaObject.List(task)).ToString());
+		}
+
+		/// <summary>
 		/// The ACL view that the read filter reads leaves the container templates (ObjectId NULL)
 		/// out: one template that forbids Read would make the filter's NOT IN false for every object.
 		/// </summary>

@@ -476,7 +476,11 @@ namespace Mediachase.Velbero.Data.Sql
 				InnerBuilder.AppendLine("(");
 			}
 
-			// Begin Query
+			// Begin Query. Services hook queries when the service registry is loaded, so it is
+			// loaded before the first query of a class with installed services.
+			Meta.Management.MetaClass owner = TableConfig.Owner as Meta.Management.MetaClass;
+			if (owner != null && Meta.BusinessObjectServiceManager.HasInstalledServices(owner))
+				Meta.BusinessObjectServiceManager.GetRegisteredServices();
 			RaiseEvent(WritingQuery);
 
 			// Select Section
