@@ -250,7 +250,8 @@ namespace Mediachase.Velbero.Data.Services
 		/// <summary>
 		/// After the row is saved, the field named by RoleName on the secured class is updated to
 		/// match: its friendly name, nullability and permitted principal types. Roles that have no
-		/// matching field only save the row.
+		/// matching field only save the row. A secured class with states then recalculates its
+		/// read ACL.
 		/// </summary>
 		public override void Save(bool forceSave)
 		{
@@ -269,6 +270,7 @@ namespace Mediachase.Velbero.Data.Services
 					scope.SaveChanges();
 				}
 			}
+			StateMachineManager.RefreshReadAcl(securityObjectClass);
 		}
 		#endregion
 	}

@@ -1081,6 +1081,7 @@ namespace Mediachase.Velbero.Data.Services
 					mo.Save();
 				}
 
+				StateMachineManager.RefreshReadAcl(gMetaClass);
 				scope.Commit();
 			}
 		}
@@ -1116,6 +1117,7 @@ namespace Mediachase.Velbero.Data.Services
 
 					ace.Save();
 				}
+				StateMachineManager.RefreshReadAcl(DataContext.Current.GetMetaClass(originalClassName));
 				scope.Commit();
 			}
 		}
@@ -1140,6 +1142,7 @@ namespace Mediachase.Velbero.Data.Services
 			   principalId);
 			SqlHelper.ExecuteScript(SqlContext.Current, sbQuery.ToString(),
 				new SqlParameter[] { new SqlParameter("@ContainerName", containerName ?? String.Empty) });
+			StateMachineManager.RefreshReadAcl(DataContext.Current.GetMetaClass(originalClassName));
 		}
 		#endregion
 
@@ -1859,6 +1862,7 @@ namespace Mediachase.Velbero.Data.Services
                         new SqlParameter[] { new SqlParameter("@ContainerName", className) });
                 }
 
+                StateMachineManager.RefreshReadAcl(reference.Owner);
                 scope.Commit();
             }
         }

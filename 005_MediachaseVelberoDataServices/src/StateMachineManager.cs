@@ -61,6 +61,9 @@ namespace Mediachase.Velbero.Data.Services
 			Security.CreatingFullAclSqlViewQuery += Security_CreatingFullAclSqlViewQuery;
 			BusinessObjectServiceManager.ServiceUninstalling += BusinessObjectServiceManager_ServiceUninstalling;
 			BusinessObjectServiceManager.ServiceInstalled += BusinessObjectServiceManager_ServiceInstalled;
+			RoleManager.PrincipalToObjectRoleAdded += RoleManager_ObjectRoleChanged;
+			RoleManager.PrincipalFromObjectRoleRemoved += RoleManager_ObjectRoleChanged;
+			RoleManager.ObjectRoleUnregistered += RoleManager_ObjectRoleChanged;
 
 			isInit = true;
 		}
@@ -68,7 +71,9 @@ namespace Mediachase.Velbero.Data.Services
 		#region SecurityQueryCreating
 		private static void Security_CreatingFullAclSqlViewQuery(object sender, SecurityQueryCreatingEventArgs e)
 		{
-			if (BusinessObjectServiceManager.IsServiceInstalled(e.MetaClass, "McStateMachine"))
+			// The view joins the per-state ACL classes, so it takes the states from the time the
+			// add-on has created them (in either install order) until it deletes them.
+			if (GetRoleStateMetaClass(e.MetaClass) != null)
 			{
 				MetaClass metaClass = e.MetaClass;
 				string[] rights = e.Rights;
@@ -809,9 +814,26 @@ namespace Mediachase.Velbero.Data.Services
 			if (metaClass == null)
 				throw new ArgumentNullException("metaClass");
 
-			// This calls a stored procedure whose name is built from the class name, so the
-			// procedure must exist for each class that uses security.
+			// This calls a stored procedure whose name is built from the class name. The security
+			// add-on of the state machine service creates it, so it exists for each class that has
+			// both services.
 			SqlHelper.ExecuteNonQuery(SqlContext.Current, CommandType.StoredProcedure, String.Format("mc_cls_{0}_RecalculateReadACL", metaClass.Name));
+		}
+
+		/// <summary>
+		/// Recalculates the read permission table after a change of the rights of a class that has
+		/// both the security and the state machine service; other classes have no such table.
+		/// </summary>
+		/// <param name="metaClass">Reference to specified class.</param>
+		internal static void RefreshReadAcl(MetaClass metaClass)
+		{
+			if (BusinessObjectServiceManager.IsServiceInstalled(metaClass, "McSecurity") && BusinessObjectServiceManager.IsServiceInstalled(metaClass, "McStateMachine"))
+				RecalculateReadAcl(metaClass);
+		}
+
+		private static void RoleManager_ObjectRoleChanged(object sender, RoleChangedEventArgs e)
+		{
+			RefreshReadAcl(e.MetaClass);
 		}
 
 		#endregion

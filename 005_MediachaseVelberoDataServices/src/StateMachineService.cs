@@ -340,8 +340,13 @@ namespace Mediachase.Velbero.Data.Services
 		#endregion
 
 		#region Save
+		/// <summary>
+		/// The owner is saved with its state and role fields, so with security the read ACL of
+		/// its class is recalculated.
+		/// </summary>
 		void IBusinessObjectService.Save()
 		{
+			StateMachineManager.RefreshReadAcl(Owner.GetMetaType());
 		}
 		#endregion
 

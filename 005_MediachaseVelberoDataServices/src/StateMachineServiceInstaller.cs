@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
+using System.Text;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
+using Mediachase.Velbero.Data.Sql;
 
 namespace Mediachase.Velbero.Data.Services
 {
@@ -9,7 +11,7 @@ namespace Mediachase.Velbero.Data.Services
 	/// State machine service installer: creates the state and state machine classes of a class
 	/// and its references mc_StateMachineId and mc_StateId (with the referenced fields
 	/// mc_StateMachine and mc_State, the names); with the security service, the per-state ACL
-	/// classes; with the event service, the state changed event.
+	/// classes and the read ACL; with the event service, the state changed event.
 	/// </summary>
 	public class StateMachineServiceInstaller : IBusinessObjectServiceInstaller
 	{
@@ -117,7 +119,9 @@ namespace Mediachase.Velbero.Data.Services
 		#region Addons
 		/// <summary>
 		/// Creates the classes that hold the rights of the global ACL entries and of the roles per
-		/// state machine and state: one right field for each registered right of the class.
+		/// state machine and state: one right field for each registered right of the class. The
+		/// full ACL view then takes the states, whichever service was installed first, and the
+		/// read ACL that the read filter reads is created and filled from it.
 		/// </summary>
 		internal static void InstallSecurityServiceAddon(MetaClass metaClass)
 		{
@@ -128,6 +132,10 @@ namespace Mediachase.Velbero.Data.Services
 
 				CreateAclStateMetaClass(mcm, metaClass, StateMachineUtil.GlobalACLStatePostfix, "GlobalACL", String.Format(CultureInfo.InvariantCulture, "{0}{1}", metaClass.Name, Security.GlobalACLPostfix), rights);
 				CreateAclStateMetaClass(mcm, metaClass, StateMachineUtil.ObjectRoleStatePostfix, "Role", String.Format(CultureInfo.InvariantCulture, "{0}{1}", metaClass.Name, Security.ObjectRolePostfix), rights);
+
+				Security.CreateFullAclSqlView(metaClass);
+				SqlHelper.ExecuteScript(SqlContext.Current, GetReadAclScript(metaClass, true));
+				StateMachineManager.RecalculateReadAcl(metaClass);
 
 				editScope.SaveChanges();
 			}
@@ -155,18 +163,60 @@ namespace Mediachase.Velbero.Data.Services
 		}
 
 		/// <summary>
-		/// Deletes the per-state ACL classes.
+		/// Deletes the read ACL and the per-state ACL classes; the full ACL view goes back to the
+		/// rights without states.
 		/// </summary>
 		internal static void UninstallSecurityServiceAddon(MetaClass metaClass)
 		{
 			MetaClassManager mcm = DataContext.Current.MetaModel;
 			using (MetaClassManagerEditScope editScope = mcm.BeginEdit())
 			{
+				SqlHelper.ExecuteScript(SqlContext.Current, GetReadAclScript(metaClass, false));
 				mcm.DeleteMetaClass(String.Format(CultureInfo.InvariantCulture, "{0}{1}", metaClass.Name, StateMachineUtil.GlobalACLStatePostfix));
 				mcm.DeleteMetaClass(String.Format(CultureInfo.InvariantCulture, "{0}{1}", metaClass.Name, StateMachineUtil.ObjectRoleStatePostfix));
+				Security.CreateFullAclSqlView(metaClass);
 
 				editScope.SaveChanges();
 			}
+		}
+
+		/// <summary>
+		/// The script that drops the read ACL of the class, cls_{class}_ReadACL, and its procedure
+		/// mc_cls_{class}_RecalculateReadACL (where they exist) and, with create, makes them anew.
+		/// The procedure refills the table from the effective rights, cls_{class}_ACL_Full: one row
+		/// per object and principal with the highest Read value (Forbid 3 over Allow 2 over None 1).
+		/// </summary>
+		private static string GetReadAclScript(MetaClass metaClass, bool create)
+		{
+			StringBuilder sb = new StringBuilder(1024);
+			sb.AppendFormat("if exists (select * from dbo.sysobjects where id = object_id(N'[dbo].[mc_cls_{0}_RecalculateReadACL]') and ", metaClass.Name);
+			sb.AppendFormat("OBJECTPROPERTY(id, N'IsProcedure') = 1){0}", Environment.NewLine);
+			sb.AppendFormat("drop procedure [dbo].[mc_cls_{1}_RecalculateReadACL]{0}", Environment.NewLine, metaClass.Name);
+			sb.AppendFormat("if exists (select * from dbo.sysobjects where id = object_id(N'[dbo].[cls_{0}_ReadACL]') and ", metaClass.Name);
+			sb.AppendFormat("OBJECTPROPERTY(id, N'IsUserTable') = 1){0}", Environment.NewLine);
+			sb.AppendFormat("drop table [dbo].[cls_{1}_ReadACL]{0}", Environment.NewLine, metaClass.Name);
+			sb.AppendFormat("GO{0}", Environment.NewLine);
+
+			if (create)
+			{
+				sb.AppendFormat("CREATE TABLE [dbo].[cls_{1}_ReadACL] ({0}", Environment.NewLine, metaClass.Name);
+				sb.AppendFormat("	[ObjectId] int NOT NULL,{0}", Environment.NewLine);
+				sb.AppendFormat("	[PrincipalId] int NULL,{0}", Environment.NewLine);
+				sb.AppendFormat("	[Read] int NULL{0}", Environment.NewLine);
+				sb.AppendFormat("){0}", Environment.NewLine);
+				sb.AppendFormat("GO{0}", Environment.NewLine);
+				sb.AppendFormat("CREATE PROCEDURE [dbo].[mc_cls_{1}_RecalculateReadACL]{0}", Environment.NewLine, metaClass.Name);
+				sb.AppendFormat("AS{0}", Environment.NewLine);
+				sb.AppendFormat("BEGIN{0}", Environment.NewLine);
+				sb.AppendFormat("	SET NOCOUNT ON{0}", Environment.NewLine);
+				sb.AppendFormat("	DELETE FROM [dbo].[cls_{1}_ReadACL]{0}", Environment.NewLine, metaClass.Name);
+				sb.AppendFormat("	INSERT INTO [dbo].[cls_{1}_ReadACL] ([ObjectId], [PrincipalId], [Read]){0}", Environment.NewLine, metaClass.Name);
+				sb.AppendFormat("		SELECT ObjectId, PrincipalId, MAX([Read]) FROM [dbo].[cls_{1}_ACL_Full] GROUP BY ObjectId, PrincipalId{0}", Environment.NewLine, metaClass.Name);
+				sb.AppendFormat("END{0}", Environment.NewLine);
+				sb.AppendFormat("GO{0}", Environment.NewLine);
+			}
+
+			return sb.ToString();
 		}
 
 		/// <summary>

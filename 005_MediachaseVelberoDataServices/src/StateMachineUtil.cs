@@ -84,6 +84,7 @@ namespace Mediachase.Velbero.Data.Services
 				if (itemToDelete != null)
 					itemToDelete.Delete();
 
+				StateMachineManager.RefreshReadAcl(DataContext.Current.GetMetaClass(originalClassName));
 				ts.Commit();
 			}
 		}
@@ -147,6 +148,7 @@ namespace Mediachase.Velbero.Data.Services
 				if (itemToDelete != null)
 					itemToDelete.Delete();
 
+				StateMachineManager.RefreshReadAcl(DataContext.Current.GetMetaClass(originalClassName));
 				ts.Commit();
 			}
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Reflection;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
@@ -202,6 +203,53 @@ namespace Tests
 			Assert.Contains("LEFT JOIN cls_Task_GlobalACL_State S ON (G.Task_GlobalACLId = S.GlobalACLId AND S.StateMachineId = [t01].mc_StateMachineId AND S.StateId = [t01].mc_StateId)", sql);
 			Assert.Contains("(S.[Read] IS NULL AND G.[Read] = 2)", sql);
 			Assert.Contains("t01.TaskId NOT IN", sql);
+		}
+
+		/// <summary>
+		/// The security add-on of the state machine service creates the read ACL table that the
+		/// state-aware read filter reads and the procedure that RecalculateReadAcl runs.
+		/// </summary>
+		[Fact]
+		public void SecurityAddonCreatesTheReadAclOfTheReadFilter()
+		{
+			ServiceConfigurationTests.RegisterExampleServices();
+			_task.Attributes["InstalledBusinessObjectServices"] = new[] { "McSecurity", StateMachineService.ServiceName };
+			DataContext.Current.CurrentUserId = 5;
+			SelectCommandBuilder builder = new SelectCommandBuilder(_task.GetTableConfig());
+			builder.Build();
+
+			string script = (string)typeof(StateMachineServiceInstaller).GetMethod("GetReadAclScript", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { _task, true });
+
+			Assert.Contains("SELECT ObjectId FROM cls_Task_ReadACL", builder.Script.Text.ToString());
+			Assert.Contains("CREATE TABLE [dbo].[cls_Task_ReadACL] (" + Environment.NewLine + "\t[ObjectId] int NOT NULL," + Environment.NewLine + "\t[PrincipalId] int NULL," + Environment.NewLine + "\t[Read] int NULL", script);
+			Assert.Contains("CREATE PROCEDURE [dbo].[mc_cls_Task_RecalculateReadACL]", script);
+			Assert.Contains("SELECT ObjectId, PrincipalId, MAX([Read]) FROM [dbo].[cls_Task_ACL_Full] GROUP BY ObjectId, PrincipalId", script);
+		}
+
+		/// <summary>
+		/// The full ACL view joins the per-state ACL classes once the add-on has made them, in
+		/// either install order: not while McSecurity is installed on a class with McStateMachine
+		/// (they come after), but already while McStateMachine is installed on a secured class.
+		/// </summary>
+		[Fact]
+		public void FullAclViewTakesTheStatesOnceTheirAclClassesExist()
+		{
+			ServiceConfigurationTests.RegisterExampleServices();
+			EventHandler<SecurityQueryCreatingEventArgs> creating = (EventHandler<SecurityQueryCreatingEventArgs>)typeof(Security).GetField("_CreatingFullAclSqlViewQuery", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Func<string> view = delegate
+			{
+				SecurityQueryCreatingEventArgs args = new SecurityQueryCreatingEventArgs(_task, String.Empty, new[] { "Read" }, null);
+				creating(null, args);
+				return args.Query;
+			};
+
+			_task.Attributes["InstalledBusinessObjectServices"] = new[] { StateMachineService.ServiceName };
+			Assert.Null(view());
+
+			InMemoryModel.AddClass(_model, "Task_GlobalACL_State");
+			InMemoryModel.AddClass(_model, "Task_Role_State");
+			_task.Attributes["InstalledBusinessObjectServices"] = new[] { "McSecurity" };
+			Assert.Contains("LEFT JOIN cls_Task_Role_State S ON", view());
 		}
 
 		[Fact]
