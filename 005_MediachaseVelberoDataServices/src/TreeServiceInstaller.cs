@@ -47,9 +47,11 @@ namespace Mediachase.Velbero.Data.Services
 
 			using (MetaFieldBuilder builder = new MetaFieldBuilder(metaClass))
 			{
-				builder.SetIsSystem(builder.CreateInteger(TreeService.ParentIdFieldName, "Parent", true, 0));
-				builder.SetIsSystem(builder.CreateInteger(TreeNode.ScopeObjectIdFieldName, "Scope Object", true, 0));
-				builder.SetIsSystem(builder.CreateInteger(TreeService.ScopeIndexFieldName, "Scope Index", true, 0));
+				// No default value: a new object is in no tree and has no scope (null, not 0), as
+				// the tree queries expect.
+				builder.SetIsSystem(metaClass.CreateMetaField(TreeService.ParentIdFieldName, "Parent", "Integer", true, String.Empty, null));
+				builder.SetIsSystem(metaClass.CreateMetaField(TreeNode.ScopeObjectIdFieldName, "Scope Object", "Integer", true, String.Empty, null));
+				builder.SetIsSystem(metaClass.CreateMetaField(TreeService.ScopeIndexFieldName, "Scope Index", "Integer", true, String.Empty, null));
 				builder.SetIsSystem(builder.CreateInteger(TreeService.OutlineLevelFieldName, "Outline Level", false, 0));
 				// Null until the object is placed in the tree.
 				builder.SetIsSystem(builder.CreateText(TreeService.OutlineNumberFieldName, "Outline Number", true, 255, false));

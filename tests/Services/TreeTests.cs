@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
@@ -15,6 +16,7 @@ namespace Tests
 	/// ProjectId and the context field Category: outline numbers, tree settings, context fields,
 	/// the node queries (built without a server) and the operations that need a saved owner.
 	/// </summary>
+	[Collection("BusinessObjectServices")]
 	public class TreeTests
 	{
 		private readonly MetaClassManager _model = InMemoryModel.NewModel();
@@ -42,6 +44,22 @@ namespace Tests
 			info.UseScopeIndex = useScopeIndex;
 			info.ContextMetaFields.Add("Category");
 			return info;
+		}
+
+		/// <summary>
+		/// The tree fields come with no default, so a new object is in no tree (null, not 0). The
+		/// installer gets as far as the column of its first field, on the server.
+		/// </summary>
+		[Fact]
+		public void TreeFieldsOfANewObjectStartEmpty()
+		{
+			ServiceConfigurationTests.RegisterExampleServices();
+			MetaClass note = _model.MetaClasses["Note"];
+			InMemoryModel.OpenTransaction();
+
+			Assert.Throws<SqlException>(() => BusinessObjectServiceManager.InstallService(note, TreeService.ServiceName));
+
+			Assert.Null(DefaultValue.Evaluate(note.Fields[TreeService.ParentIdFieldName]));
 		}
 
 		[Theory]
