@@ -52,6 +52,11 @@ namespace Mediachase.Velbero.Data.Services
 		/// subtrees, before the remaining children are written.
 		/// </summary>
 		Collection<TreeNode> _delChildNodes = new Collection<TreeNode>();
+		/// <summary>
+		/// True on the thread while a tree service deletes its owner's subtree.
+		/// </summary>
+		[ThreadStatic]
+		static bool _deletingSubtree;
 		#endregion
 
 		#region TreeService
@@ -192,8 +197,21 @@ namespace Mediachase.Velbero.Data.Services
 		void IBusinessObjectService.Delete()
 		{
 			// Deleting the owner removes its tree assignment through TreeManager rather than
-			// through the in-memory child list.
-			TreeManager.RemoveAssignedNodes(Owner);
+			// through the in-memory child list. Its descendants are deleted through their own
+			// objects and come back here; the owner's removal already lowers the later indexes by
+			// the whole subtree, so theirs does nothing.
+			if (_deletingSubtree)
+				return;
+
+			_deletingSubtree = true;
+			try
+			{
+				TreeManager.RemoveAssignedNodes(Owner);
+			}
+			finally
+			{
+				_deletingSubtree = false;
+			}
 		}
 
 		void IBusinessObjectService.Clone(BusinessObject destObject)
