@@ -228,11 +228,13 @@ namespace Mediachase.Velbero.Data.Services
 		}
 
 		/// <summary>
-		/// Unregisters the state changed event, even if other classes still have the service.
+		/// Deletes the state changed event type of the class (its events go with it); the
+		/// registered event type stays for the other classes.
 		/// </summary>
 		internal static void UninstallEventServiceAddon(MetaClass metaClass)
 		{
-			EventService.UnregisterEvent(StateMachineService.StateChangedEvent);
+			foreach (MetaObject eventType in MetaObject.List(DataContext.Current.GetMetaClass(metaClass.Name + EventService.EventTypePostfix), FilterElement.EqualElement("Name", StateMachineService.StateChangedEvent)))
+				eventType.Delete();
 		}
 		#endregion
 	}

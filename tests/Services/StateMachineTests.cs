@@ -37,10 +37,14 @@ namespace Tests
 			InMemoryModel.AddClass(_model, "Task_StateMachine", InMemoryModel.Field("Name", MetaFieldType.Text, false),
 				InMemoryModel.Field("States", MetaFieldType.Text, true), InMemoryModel.Field("Transitions", MetaFieldType.Text, true));
 			InMemoryModel.AddClass(_model, "Task_State", InMemoryModel.Field("Name", MetaFieldType.Text, false));
+			InMemoryModel.AddClass(_model, "Task_EventType", InMemoryModel.Field("Name", MetaFieldType.Text, false));
+			InMemoryModel.AddClass(_model, EventService.BaseEventTypeMetaClassName, InMemoryModel.Field("Name", MetaFieldType.Text, false));
 			InMemoryModel.Use(_model,
 				InMemoryModel.Table("cls_Task", "TaskId", InMemoryModel.Col("mc_StateMachineId", SqlDbType.Int), InMemoryModel.Col("mc_StateId", SqlDbType.Int), InMemoryModel.Col("mc_State", SqlDbType.NVarChar)),
 				InMemoryModel.Table("cls_Task_StateMachine", "Task_StateMachineId", InMemoryModel.Col("Name", SqlDbType.NVarChar), InMemoryModel.Col("States", SqlDbType.NVarChar), InMemoryModel.Col("Transitions", SqlDbType.NVarChar)),
-				InMemoryModel.Table("cls_Task_State", "Task_StateId", InMemoryModel.Col("Name", SqlDbType.NVarChar)));
+				InMemoryModel.Table("cls_Task_State", "Task_StateId", InMemoryModel.Col("Name", SqlDbType.NVarChar)),
+				InMemoryModel.Table("cls_Task_EventType", "Task_EventTypeId", InMemoryModel.Col("Name", SqlDbType.NVarChar)),
+				InMemoryModel.Table("cls_McEventType", "McEventTypeId", InMemoryModel.Col("Name", SqlDbType.NVarChar)));
 
 			_machine = new StateMachine(_task);
 			_machine.Name = "Simple";
@@ -250,6 +254,23 @@ namespace Tests
 			InMemoryModel.AddClass(_model, "Task_Role_State");
 			_task.Attributes["InstalledBusinessObjectServices"] = new[] { "McSecurity" };
 			Assert.Contains("LEFT JOIN cls_Task_Role_State S ON", view());
+		}
+
+		/// <summary>
+		/// Removing the state machine from a class with the event service deletes that class's
+		/// state changed event type, not the registered one that the other classes use.
+		/// </summary>
+		[Fact]
+		public void RemovingTheEventAddonDeletesOnlyTheEventTypeOfTheClass()
+		{
+			ServiceConfigurationTests.RegisterExampleServices();
+			_task.Attributes["InstalledBusinessObjectServices"] = new[] { StateMachineService.ServiceName, EventService.ServiceName };
+			InMemoryModel.OpenTransaction();
+
+			SqlScript select = InMemoryModel.CaptureSelect(() => BusinessObjectServiceManager.UninstallService(_task, StateMachineService.ServiceName));
+
+			Assert.Contains("FROM [cls_Task_EventType]", select.ToString());
+			Assert.Equal(StateMachineService.StateChangedEvent, select.Parameters[0].Value);
 		}
 
 		[Fact]
