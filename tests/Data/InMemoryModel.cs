@@ -132,19 +132,6 @@ namespace Tests
 			return script;
 		}
 
-		/// <summary>
-		/// Opens a transaction on the current context that reaches for no server, so edit scopes
-		/// and transactions join it (the meta model is changed in memory); a statement sent to
-		/// the server still fails at once.
-		/// </summary>
-		public static void OpenTransaction()
-		{
-			SqlTransactionScope scope = (SqlTransactionScope)FormatterServices.GetUninitializedObject(typeof(SqlTransactionScope));
-			FieldInfo callbacks = typeof(SqlTransactionScope).GetField("_callbacks", Private);
-			callbacks.SetValue(scope, Activator.CreateInstance(callbacks.FieldType));
-			typeof(SqlContext).GetProperty("TransactionScope").GetSetMethod(true).Invoke(DataContext.Current.SqlContext, new object[] { scope });
-		}
-
 		public static MetaField Field(string name, string typeName, bool isNullable)
 		{
 			MetaField field = new MetaField(name, name);
