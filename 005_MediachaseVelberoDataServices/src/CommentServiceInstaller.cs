@@ -122,13 +122,14 @@ namespace Mediachase.Velbero.Data.Services
 		}
 
 		/// <summary>
-		/// Removes the global events even if other classes still have the comment service.
+		/// Deletes the comment event types of the class (its events go with them); the registered
+		/// event types stay for the other classes that have the comment service.
 		/// </summary>
 		internal static void UninstallEventServiceAddon(MetaClass metaClass)
 		{
-			EventService.UnregisterEvent("Mediachase_CommentAdded");
-			EventService.UnregisterEvent("Mediachase_CommentRemoved");
-			EventService.UnregisterEvent("Mediachase_CommentModified");
+			EventService.UnregisterEvent(metaClass, "Mediachase_CommentAdded");
+			EventService.UnregisterEvent(metaClass, "Mediachase_CommentRemoved");
+			EventService.UnregisterEvent(metaClass, "Mediachase_CommentModified");
 		}
 	}
 }

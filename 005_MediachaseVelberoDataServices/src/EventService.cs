@@ -174,6 +174,16 @@ namespace Mediachase.Velbero.Data.Services
 				eventType.Delete();
 		}
 
+		/// <summary>
+		/// Deletes the event type of the class that refers to the registered type, and its events;
+		/// the registered type stays for the other classes.
+		/// </summary>
+		internal static void UnregisterEvent(MetaClass metaClass, string eventTypeName)
+		{
+			foreach (MetaObject eventType in MetaObject.List(DataContext.Current.GetMetaClass(metaClass.Name + EventTypePostfix), FilterElement.EqualElement("Name", eventTypeName)))
+				eventType.Delete();
+		}
+
 		private static MetaObject GetBaseEventType(string eventTypeName)
 		{
 			MetaObject[] eventTypes = MetaObject.List(DataContext.Current.GetMetaClass(BaseEventTypeMetaClassName), FilterElement.EqualElement("Name", eventTypeName));

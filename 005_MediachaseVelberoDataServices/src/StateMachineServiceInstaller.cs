@@ -233,8 +233,7 @@ namespace Mediachase.Velbero.Data.Services
 		/// </summary>
 		internal static void UninstallEventServiceAddon(MetaClass metaClass)
 		{
-			foreach (MetaObject eventType in MetaObject.List(DataContext.Current.GetMetaClass(metaClass.Name + EventService.EventTypePostfix), FilterElement.EqualElement("Name", StateMachineService.StateChangedEvent)))
-				eventType.Delete();
+			EventService.UnregisterEvent(metaClass, StateMachineService.StateChangedEvent);
 		}
 		#endregion
 	}

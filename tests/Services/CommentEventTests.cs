@@ -4,6 +4,7 @@ using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
 using Mediachase.Velbero.Data.Services;
+using Mediachase.Velbero.Data.Sql;
 using Xunit;
 
 namespace Tests
@@ -12,6 +13,7 @@ namespace Tests
 	/// Comments of 005 (the class Task_Comment of the in-memory class "Task", the comment service
 	/// that holds them) and the event groups that events are shown in.
 	/// </summary>
+	[Collection("BusinessObjectServices")]
 	public class CommentEventTests
 	{
 		private readonly MetaClassManager _model = InMemoryModel.NewModel();
@@ -25,10 +27,12 @@ namespace Tests
 			container.Attributes.Add("MetaClassName", "Task");
 			_comment = InMemoryModel.AddClass(_model, "Task_Comment", InMemoryModel.Field("Title", MetaFieldType.Text, true),
 				InMemoryModel.Field("Description", MetaFieldType.Text, true), container, InMemoryModel.Field("Rating", MetaFieldType.Integer, true));
+			InMemoryModel.AddClass(_model, "Task_EventType", InMemoryModel.Field("Name", MetaFieldType.Text, false));
 			InMemoryModel.AddClass(_model, "Event", InMemoryModel.Field("CreatorId", MetaFieldType.Integer, true), InMemoryModel.Field("Created", MetaFieldType.DateTime, true));
 			InMemoryModel.Use(_model, InMemoryModel.Table("cls_Task", "TaskId"),
 				InMemoryModel.Table("cls_Task_Comment", "Task_CommentId", InMemoryModel.Col("Title", SqlDbType.NVarChar), InMemoryModel.Col("Description", SqlDbType.NVarChar),
 					InMemoryModel.Col("ContainerId", SqlDbType.Int), InMemoryModel.Col("Rating", SqlDbType.Int)),
+				InMemoryModel.Table("cls_Task_EventType", "Task_EventTypeId", InMemoryModel.Col("Name", SqlDbType.NVarChar)),
 				InMemoryModel.Table("cls_Event", "EventId", InMemoryModel.Col("CreatorId", SqlDbType.Int), InMemoryModel.Col("Created", SqlDbType.DateTime)));
 		}
 
@@ -68,6 +72,23 @@ namespace Tests
 			Assert.Throws<NotSupportedException>(() => comment.Delete());
 			service.RemoveComment(comment);
 			Assert.Empty(service.GetComments());
+		}
+
+		/// <summary>
+		/// Removing comments from a class with the event service deletes that class's comment
+		/// event types, not the registered ones that the other classes use.
+		/// </summary>
+		[Fact]
+		public void RemovingCommentsDeletesOnlyTheEventTypesOfTheClass()
+		{
+			ServiceConfigurationTests.RegisterExampleServices();
+			_task.Attributes["InstalledBusinessObjectServices"] = new[] { "McComment", EventService.ServiceName };
+			InMemoryModel.OpenTransaction();
+
+			SqlScript select = InMemoryModel.CaptureSelect(() => BusinessObjectServiceManager.UninstallService(_task, "McComment"));
+
+			Assert.Contains("FROM [cls_Task_EventType]", select.ToString());
+			Assert.Equal("Mediachase_CommentAdded", select.Parameters[0].Value);
 		}
 
 		[Fact]
