@@ -909,8 +909,6 @@ namespace Mediachase.Velbero.Data.Services
 			if (outlineNumber == null)
 				throw new ArgumentNullException("outlineNumber");
 
-			TreeServiceMetaClassInfo treeInfo = GetTreeInfo(treeOwnerMetaClass);
-
 			using (TransactionScope scope = DataContext.Current.BeginTransaction())
 			{
 				MetaClass treeMetaClass = treeOwnerMetaClass;
@@ -920,27 +918,10 @@ namespace Mediachase.Velbero.Data.Services
 				if (nodes.Length != 1)
 					throw new ArgumentException("Invalid outlineNumber = " + outlineNumber);
 
-				// Статитстика
-
-				int deletedChildNodeCount = 0;
-				// Descendants are removed first, and their count feeds the ScopeIndex shift below.
-				if (nodes[0].HasChildren)
-				{
-					// Определить количество подчиненных узлов (проверка)
-					deletedChildNodeCount = DeleteAllChildNodes(treeOwnerMetaClass, outlineNumber, scopeObjectId);
-				}
-
 				// Отправить объект в мусорку
+				// Its tree service deletes the descendants and lowers the later ScopeIndexes once, by
+				// the whole subtree (RemoveAssignedNodes).
 				nodes[0].InnerDelete();
-
-				// Убавить scopeIndex
-				if (treeInfo.UseScopeIndex && nodes[0].ScopeIndex != null)
-				{
-					// The shift equals the node plus all the descendants removed with it. For
-					// example, deleting a node at 4 that has 3 descendants moves every later index
-					// down by 4.
-					DecreaseScopeIndexFrom(treeOwnerMetaClass, nodes[0].ScopeIndex.Value, 1 + deletedChildNodeCount, scopeObjectId);
-				}
 
 				scope.Commit();
 			}
