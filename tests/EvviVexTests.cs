@@ -59,6 +59,12 @@ namespace Tests
 			Assert.Equal(new[] { Path.Combine(dir, "Named.txt") }, Directory.GetFiles(dir, "Named*"));
 			Assert.False(File.Exists(Path.Combine(dir, "ignored.cs")));
 			Assert.Equal("class Widget : ObjectModel {}", File.ReadAllText(Path.Combine(dir, "Named.txt")));
+
+			// Without -out, the spec's output alone names the file.
+			File.Delete(Path.Combine(dir, "Named.txt"));
+			spec = WriteSpec(dir, "extension=\".txt\" output=\"" + Path.Combine(dir, "Named.autoext") + "\"", template);
+			Program.Main(new string[] { "-mcgen:" + spec });
+			Assert.Equal("class Widget : ObjectModel {}", File.ReadAllText(Path.Combine(dir, "Named.txt")));
 		}
 
 		[Fact]

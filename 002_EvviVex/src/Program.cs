@@ -42,7 +42,7 @@ namespace EvviVex
 
 			// An output attribute keeps the directory of the -out path but replaces the file name.
 			if (generateNode.Attributes["output"] != null)
-				codeGenParams.OutputFile = Path.Combine(Path.GetDirectoryName(codeGenParams.OutputFile),generateNode.Attributes["output"].Value);
+				codeGenParams.OutputFile = Path.Combine(string.IsNullOrEmpty(codeGenParams.OutputFile) ? string.Empty : (Path.GetDirectoryName(codeGenParams.OutputFile) ?? string.Empty),generateNode.Attributes["output"].Value);
 			// if output file was set to auto ext name, then replace it with the calculated extension
 			if (string.Compare(Path.GetExtension(codeGenParams.OutputFile),".autoext", true) == 0)
 			{
