@@ -243,6 +243,7 @@ public class mcweb_FormDocumentRow {
 				SqlHelper.SqlParameter("@FormDocumentName", SqlDbType.NVarChar, 50, _FormDocumentName),
 				SqlHelper.SqlParameter("@FormDocumentXml", SqlDbType.NText, _FormDocumentXml),
 				SqlHelper.SqlParameter("@MetaUITypeId", SqlDbType.NVarChar, 50, _MetaUITypeId));
+			_state = DataRowState.Unchanged;
 		}
 	}
 	/// <summary>
