@@ -50,9 +50,9 @@ namespace Tests
 			Assert.Equal("general|1|True|0|General/en", s.Uid + "|" + s.BorderType + "|" + s.ShowLabel + "|" + s.ItemIndex + "|" + s.Labels[0].Title + "/" + s.Labels[0].Code);
 			FormControl c = s.Control;
 			Assert.Equal("SmartTableLayout|t1|4|True", c.Type + "|" + c.Uid + "|" + c.CellPadding + "|" + c.ReadOnly);
-			// The controlType attribute stays out of Attributes; the Property element is not read back.
+			// The controlType attribute stays out of Attributes; the Property element is read back.
 			Assert.Null(c.Attributes["controlType"]);
-			Assert.Null(c.Property);
+			Assert.NotNull(c.Property);
 			FormItem i = Assert.Single(c.Items);
 			Assert.Equal("1|2|Title||MetaField|Title", i.RowIndex + "|" + i.ColSpan + "|" + i.Labels[0].Title + "|" + i.Labels[0].Code + "|" + i.Control.Type + "|" + i.Control.Source);
 		}

@@ -234,13 +234,17 @@ namespace Mediachase.Velbero.Core.Layout
 			else if (reader.Read())
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(FormItem));
-				// Only Item children are read. Any other child, including a Property element, is
-				// skipped, so Property is not restored on read.
+				XmlSerializer propSerializer = new XmlSerializer(typeof(FormControlProperty));
+				// Item children and the Property element are read. Any other child is skipped.
 				while (!(reader.Name == "Control" && reader.NodeType == System.Xml.XmlNodeType.EndElement))
 				{
 					if (reader.Name == "Item")
 					{
 						this.Items.Add((FormItem)xmlSerializer.Deserialize(reader));
+					}
+					else if (reader.NodeType == System.Xml.XmlNodeType.Element && propSerializer.CanDeserialize(reader))
+					{
+						this.Property = (FormControlProperty)propSerializer.Deserialize(reader);
 					}
 					else
 					{
