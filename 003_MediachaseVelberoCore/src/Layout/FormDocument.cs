@@ -145,9 +145,10 @@ namespace Mediachase.Velbero.Core.Layout
             else
                 row.FormDocumentXml = string.Empty;
             
-            // Id is not written back here, so after a first save of a new document the instance
-            // keeps a null Id.
+            // Id is written back here, so after a first save of a new document the instance
+            // refers to its stored row.
             row.Update();
+            _id = row.FormDocumentId;
         }
         #endregion
 
