@@ -124,7 +124,7 @@ namespace Mediachase.Velbero.Core
             // "app::Tasks::5". This keeps applications sharing one runtime cache apart.
             string cacheKey = String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, metaView.Name, principalId);
 
-            vp = (McMetaViewPreference)Cache[cacheKey];
+            vp = loadDefaultIfNull ? (McMetaViewPreference)Cache[cacheKey] : null;
 
             // On a cache miss, the user's row is read first. Only when it is absent is the default
             // loaded.
@@ -133,11 +133,10 @@ namespace Mediachase.Velbero.Core
                 vp = LoadFromDatabase(FilterElement.EqualElement("MetaViewName", metaView.Name),
                     FilterElement.EqualElement("PrincipalId", principalId));
 
-                // Falls back to the default even when loadDefaultIfNull is false, because that
-                // parameter is never read.
+                // Falls back to the default only when loadDefaultIfNull is true.
                 if (vp != null)
                     vp.MetaView = metaView;
-                else
+                else if (loadDefaultIfNull)
                     vp = LoadDefault(metaView);
 
                 // A null result is not cached, so views without any preference hit the database on
@@ -202,6 +201,7 @@ namespace Mediachase.Velbero.Core
 
             preference.XSMetaViewPreference = McXmlSerializer.GetString<Microsoft.Xml.Serialization.GeneratedAssembly.McMetaViewPreferenceSerializer, McMetaViewPreference>(ViewPreference);
             preference.Update();
+            Cache.Remove(String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, ViewPreference.MetaView.Name, PrincipalId));
         }
 
         /// <summary>
@@ -214,9 +214,10 @@ namespace Mediachase.Velbero.Core
             mcweb_MetaViewPreferenceRow preference = LoadRowFromDatabase(FilterElement.EqualElement("MetaViewName", MetaViewName),
                 FilterElement.EqualElement("PrincipalId", PrincipalId));
 
-            // Deleting a missing preference does nothing. The cache entry is not removed.
+            // Deleting a missing preference does nothing. The cache entry is always removed.
             if (preference != null)
                 preference.Delete();
+            Cache.Remove(String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, MetaViewName, PrincipalId));
         }
 
         public static void DeleteDefault(string MetaViewName)
