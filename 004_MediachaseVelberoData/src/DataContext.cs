@@ -126,8 +126,8 @@ namespace Mediachase.Velbero.Data
 				else
 					_current = value;
 
-				// Setting Current to null throws here, after the storage has already been cleared.
-				SqlContext.Current = value.SqlContext;
+				// Setting Current to null also clears the current SqlContext.
+				SqlContext.Current = value == null ? null : value.SqlContext;
 			}
 		}
 		#endregion
