@@ -9,6 +9,7 @@ namespace Mediachase.Velbero.Data
 	public class DataContextSwitcher : IDisposable
 	{
 		DataContext _prevContext = null;
+		bool _restored = false;
 
 		public DataContextSwitcher(DataContext newContext)
 		{
@@ -32,10 +33,11 @@ namespace Mediachase.Velbero.Data
 		public void RestoreContex()
 		{
 			// Restoring clears the saved context, so a second call or Dispose does nothing.
-			if (PreviousContext != null)
+			if (!_restored)
 			{
 				DataContext.Current = PreviousContext;
 				_prevContext = null;
+				_restored = true;
 			}
 		}
 

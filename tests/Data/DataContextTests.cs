@@ -29,6 +29,14 @@ namespace Tests
 
 			Assert.Same(first, DataContext.Current);
 			Assert.Same(first.SqlContext, SqlContext.Current);
+
+			// Switching from no context puts no context back.
+			DataContext.Current = null;
+			using (first.Switch(second))
+			{
+			}
+			Assert.Null(DataContext.Current);
+			Assert.Null(SqlContext.Current);
 		}
 
 		[Fact]
