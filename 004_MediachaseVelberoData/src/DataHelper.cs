@@ -777,17 +777,17 @@ namespace Mediachase.Velbero.Data
 				{
 					if (InnerCache == null)
 					{
-						// The new table is published before it is filled, so another thread can
-						// see it partly loaded. A name that is missing from it only leads to the
-						// creation path below, which rechecks under the table's lock.
-						InnerCache = Hashtable.Synchronized(new Hashtable());
+						// The new table is filled before it is published, so another thread never
+						// sees it partly loaded.
+						Hashtable loaded = Hashtable.Synchronized(new Hashtable());
 						using (IDataReader reader = SqlHelper.ExecuteReader(SqlContext.Current, CommandType.StoredProcedure, "mc_tempsp_List"))
 						{
 							while (reader.Read())
 							{
-								InnerCache.Add((string)reader["name"], null);
+								loaded.Add((string)reader["name"], null);
 							}
 						}
+						InnerCache = loaded;
 					}
 				}
 			}
