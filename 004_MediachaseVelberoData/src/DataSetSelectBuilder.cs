@@ -111,13 +111,19 @@ namespace Mediachase.Velbero.Data
 			{
 				if (tempFE.Type == FilterElementType.Abstract)
 				{
-					FilterElements2DSString(tempFE.ChildElements, builder, " AND ");
+					StringBuilder sbAbstract = new StringBuilder();
+					FilterElements2DSString(tempFE.ChildElements, sbAbstract, " AND ");
+					if (sbAbstract.Length > 0)
+					{
+						if (!firstColFilter) builder.Append(separator); else firstColFilter = false;
+						builder.Append('(').Append(sbAbstract.ToString()).Append(')');
+					}
 				}
 				else if (tempFE.Type == FilterElementType.OrBlock)
 				{
 					StringBuilder sb = new StringBuilder();
 					sb.Append('(');
-					bool orExternal = !FilterElements2DSString(tempFE.ChildElements, builder, " OR ");
+					bool orExternal = !FilterElements2DSString(tempFE.ChildElements, sb, " OR ");
 					sb.Append(')');
 
 					if (orExternal)
@@ -125,7 +131,10 @@ namespace Mediachase.Velbero.Data
 						external = true; _externalFilters.Add(tempFE);
 					}
 					else
-						builder.Append(orExternal.ToString());
+					{
+						if (!firstColFilter) builder.Append(separator); else firstColFilter = false;
+						builder.Append(sb.ToString());
+					}
 				}
 				else
 				{
@@ -233,7 +242,7 @@ namespace Mediachase.Velbero.Data
 					case FilterElementType.IsNotNull:
 						throw new NotSupportedException();
 					case FilterElementType.In:
-						builder.Append("IN (");
+						builder.Append(" IN (");
 						if (fe.Value is IEnumerable)
 						{
 							bool first = true;
@@ -256,7 +265,8 @@ namespace Mediachase.Velbero.Data
 						break;
 				}
 
-				ValueToDSString(builder, fe.Value);
+				if (fe.Type != FilterElementType.In)
+					ValueToDSString(builder, fe.Value);
 				builder.Append(')');
 			}
 		}
@@ -503,6 +513,8 @@ namespace Mediachase.Velbero.Data
 					{
 						if (templRel == null)
 						{
+							if (sb.Length > 0)
+								sb.Append(", ");
 							sb.Append(tempSE.Source);
 							if (tempSE.Type == SortingElementType.Desc)
 								sb.Append(" DESC");
