@@ -220,7 +220,7 @@ namespace Mediachase.Velbero.Data
 			return this.Uid == el.Uid
 				&& this.Source == el.Source
 				&& this.Type == el.Type
-				&& this.Value == el.Value;
+				&& object.Equals(this.Value, el.Value);
 		}
 
 		/// <summary>
