@@ -88,6 +88,8 @@ namespace Mediachase.Velbero.Data.Meta
 			BaseAvailableSortingCollection items = (BaseAvailableSortingCollection)serializer.Deserialize(reader);
 
 			this.AddRange(items);
+
+			reader.ReadEndElement();
 		}
 
 		void IXmlSerializable.WriteXml(XmlWriter writer)
