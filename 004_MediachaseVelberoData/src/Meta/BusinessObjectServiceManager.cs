@@ -24,7 +24,7 @@ namespace Mediachase.Velbero.Data.Meta
 		{
 			// Double-checked lock: the outer test avoids locking after load, the inner one stops
 			// two threads loading the section twice.
-			if (_serviceInfoList != null)
+			if (_serviceInfoLoaded)
 				return;
 
 			lock (typeof(BusinessObjectServiceManager))
@@ -56,6 +56,8 @@ namespace Mediachase.Velbero.Data.Meta
 								);
 						}
 					}
+
+					_serviceInfoLoaded = true;
 				}
 				catch (Exception ex)
 				{
@@ -515,5 +517,10 @@ namespace Mediachase.Velbero.Data.Meta
 		/// Null until the first successful load; guarded by the lock only while loading.
 		/// </summary>
 		private static List<BusinessObjectServiceInfo> _serviceInfoList = null;
+
+		/// <summary>
+		/// Set once the configuration list has been fully loaded.
+		/// </summary>
+		private static volatile bool _serviceInfoLoaded = false;
 	}
 }
