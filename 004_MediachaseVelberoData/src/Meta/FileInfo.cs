@@ -117,6 +117,7 @@ namespace Mediachase.Velbero.Data.Meta
 			using (SqlTransactionScope transaction = SqlContext.Current.BeginTransaction())
 			{
 				byte[] buffer = new byte[BufferSize];
+				int totalBytes = 0;
 				using (Stream myStream = OpenWrite())
 				{
 					int bytesRead = 0;
@@ -127,9 +128,11 @@ namespace Mediachase.Velbero.Data.Meta
 						bytesRead = stream.Read(buffer, 0, buffer.Length);
 
 						myStream.Write(buffer, 0, bytesRead);
+						totalBytes += bytesRead;
 					} while (bytesRead > 0);
 					myStream.Flush();
 				}
+				_length = totalBytes;
 				transaction.Commit();
 			}
 		}
