@@ -59,6 +59,17 @@ namespace Mediachase.Velbero.Data.Meta.Management
             
         }
 
+        public override void OnDeserialization(object sender)
+        {
+            base.OnDeserialization(sender);
+
+            foreach (string key in this.BaseGetAllKeys())
+            {
+                if (!keysCache.ContainsKey(key))
+                    keysCache.Add(key, null);
+            }
+        }
+
         public void AddRange(AttributeCollection collection)
         {
             if (collection == null)
@@ -308,7 +319,10 @@ namespace Mediachase.Velbero.Data.Meta.Management
         protected virtual void ReadXml(XmlReader reader)
         {
             if (reader.IsEmptyElement)
+            {
+                reader.Read();
                 return;
+            }
 
             while (reader.NodeType != XmlNodeType.EndElement && reader.NodeType != XmlNodeType.None)
             {
