@@ -603,12 +603,11 @@ namespace Mediachase.Velbero.Data.Meta.Management
 				if (field.GetMetaType().McDataType == McDataType.Reference)
 				{
 					// Delete all references to this field.
-					string metaClassName = field.ReferenceToMetaClassName;
 					for (int i = Fields.Count - 1; i >= 0; i--)
 					{
-						if (Fields[i].GetOriginalMetaType().McDataType == McDataType.ReferencedField && Fields[i].ReferenceToMetaClassName == metaClassName)
+						if (Fields[i].GetOriginalMetaType().McDataType == McDataType.ReferencedField && (string)Fields[i].Attributes["RefName"] == field.Name)
 						{
-							Fields.RemoveAt(i);
+							DeleteMetaField(Fields[i]);
 						}
 					}
 
