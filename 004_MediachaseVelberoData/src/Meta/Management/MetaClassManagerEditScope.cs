@@ -21,7 +21,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
 
         /// <summary>
         /// Disposing without SaveChanges clears Current and disposes the transaction, which rolls
-        /// it back when it was not committed. Even a nested scope clears Current here.
+        /// it back when it was not committed. Only the scope that is Current clears Current here.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -31,7 +31,8 @@ namespace Mediachase.Velbero.Data.Meta.Management
                 {
                     try
                     {
-                        Current = null;
+                        if (Current == this)
+                            Current = null;
                         ((IDisposable)_transaction).Dispose();
                     }
                     finally
@@ -93,6 +94,11 @@ namespace Mediachase.Velbero.Data.Meta.Management
                         // Submit transaction
                         _transaction.Commit();
                     }
+                }
+                catch
+                {
+                    ((IDisposable)_transaction).Dispose();
+                    throw;
                 }
                 finally
                 {
