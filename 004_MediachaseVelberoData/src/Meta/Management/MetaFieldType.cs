@@ -262,7 +262,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
                 {
                     if (_installerTypeCache == null)
                     {
-                        _installerTypeCache = new Hashtable();
+                        Hashtable installerCache = new Hashtable();
 
                         // A missing section leaves the cache empty, so every type then goes
                         // through the attribute or default lookup below.
@@ -275,11 +275,13 @@ namespace Mediachase.Velbero.Data.Meta.Management
                                 // Hashtable.Add throws on a duplicate name, so each type name may
                                 // appear only once in the configuration section.
                                 if (!string.IsNullOrEmpty(element.Installer))
-                                    _installerTypeCache.Add(element.Name, AssemblyUtil.LoadType(element.Installer));
+                                    installerCache.Add(element.Name, AssemblyUtil.LoadType(element.Installer));
                                 else
-                                    _installerTypeCache.Add(element.Name, String.Empty);
+                                    installerCache.Add(element.Name, String.Empty);
                             }
                         }
+
+                        _installerTypeCache = installerCache;
                     }
                 }
             }
@@ -340,7 +342,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
                 {
                     if (_binderTypeCache == null)
                     {
-                        _binderTypeCache = new Hashtable();
+                        Hashtable binderCache = new Hashtable();
 
                         MetaObjectSection section = (MetaObjectSection)ConfigurationManager.GetSection("mediachase.velbero.data/metaObject");
 
@@ -349,11 +351,13 @@ namespace Mediachase.Velbero.Data.Meta.Management
                             foreach (TypeElement element in section.Types)
                             {
                                 if (!string.IsNullOrEmpty(element.Binder))
-                                    _binderTypeCache.Add(element.Name, AssemblyUtil.LoadType(element.Binder));
+                                    binderCache.Add(element.Name, AssemblyUtil.LoadType(element.Binder));
                                 else
-                                    _binderTypeCache.Add(element.Name, String.Empty);
+                                    binderCache.Add(element.Name, String.Empty);
                             }
                         }
+
+                        _binderTypeCache = binderCache;
                     }
                 }
             }
