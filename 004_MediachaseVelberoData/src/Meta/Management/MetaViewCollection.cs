@@ -12,13 +12,22 @@ namespace Mediachase.Velbero.Data.Meta.Management
 	{
 		/// <summary>
 		/// Stays null until the first name lookup. Changes made directly through CollectionBase
-		/// members such as RemoveAt or Clear do not reset it, so a later lookup can return a stale
-		/// index.
+		/// members such as RemoveAt or Clear also reset it.
 		/// </summary>
 		private Dictionary<string, int> _PropertyNameIndex = null;
 
 		public MetaViewCollection()
 		{
+		}
+
+		protected override void OnClearComplete()
+		{
+			_PropertyNameIndex = null;
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			_PropertyNameIndex = null;
 		}
 
 		public void Add(MetaView Item)
