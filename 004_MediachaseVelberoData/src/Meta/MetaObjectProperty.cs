@@ -199,9 +199,7 @@ namespace Mediachase.Velbero.Data.Meta
 					return;
 
 				// Map inner value
-				McDataType mcDataType = GetMetaType().GetOriginalMetaType().McDataType;
-
-				if (mcDataType == McDataType.Reference)
+				if (GetMetaType().GetOriginalMetaType() != null && GetMetaType().GetOriginalMetaType().McDataType == McDataType.Reference)
 				{
 					if (value is Int32)
 						value = new PrimaryKeyId((int)value);
@@ -221,6 +219,7 @@ namespace Mediachase.Velbero.Data.Meta
 				// Only a real change reaches this point, since equal assignments return earlier. A
 				// reference change reloads the owner's referenced fields and a card change reloads
 				// the card.
+				if (GetMetaType().GetOriginalMetaType() != null)
 				switch (GetMetaType().GetOriginalMetaType().McDataType)
 				{
 					case McDataType.Reference:
