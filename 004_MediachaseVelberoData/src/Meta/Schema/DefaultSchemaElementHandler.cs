@@ -307,7 +307,12 @@ namespace Mediachase.Velbero.Data.Meta.Schema
 						writer.WriteEndElement();
 
 						writer.WriteStartElement("Attributes");
-						((IXmlSerializable)metaClassInfo.Attributes).WriteXml(writer);
+						{
+							AttributeCollection classAttributeCollection = new AttributeCollection();
+							classAttributeCollection.AddRange(metaClassInfo.Attributes);
+							classAttributeCollection.Remove("InstalledBusinessObjectServices");
+							((IXmlSerializable)classAttributeCollection).WriteXml(writer);
+						}
 						writer.WriteEndElement();
 
 						break;
