@@ -242,7 +242,7 @@ namespace Mediachase.Velbero.Data
 			// row whose foreign key held 7 gets the temporary key value of the primary row whose
 			// key is 7. This must run while both old columns still exist.
 			sb.AppendFormat("UPDATE [{0}] SET [{0}].[{2}] = [{1}].[{3}] ", foreignTable.Name, primaryTable.Name, foreignCollTmp.Name, primaryCollTmp.Name);
-			sb.AppendFormat("FROM [{0}] INNER JOIN [{1}] ON ([{1}].[{2}] = [{0}].[{3}])", primaryTable.Name, foreignTable.Name, primaryColl.Name, foreignColl.Name);
+			sb.AppendFormat("FROM [{0}] INNER JOIN [{1}] ON ([{1}].[{2}] = [{0}].[{3}])", primaryTable.Name, foreignTable.Name, foreignColl.Name, primaryColl.Name);
 
 			SqlHelper.ExecuteNonQuery(SqlContext.Current, CommandType.Text, sb.ToString());
 
