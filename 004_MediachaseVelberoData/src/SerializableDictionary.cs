@@ -46,6 +46,8 @@ namespace Mediachase.Velbero.Data
 			reader.Read();
 			// ReadXml expects exactly the layout WriteXml produces, wrapped in one outer container
 			// element.
+			reader.MoveToContent();
+			bool isEmpty = reader.IsEmptyElement;
 			reader.ReadStartElement("Dictionary");
 
 			// The loop runs until the closing </Dictionary> tag.
@@ -69,6 +71,10 @@ namespace Mediachase.Velbero.Data
 				reader.MoveToContent();
 			}
 			reader.ReadEndElement();
+			if (!isEmpty)
+			{
+				reader.ReadEndElement();
+			}
 		}
 
 		#endregion
