@@ -85,6 +85,12 @@ namespace Tests
 			Assert.Equal("@NoteId=" + key + " @Title=t @Text=x", Parameters(insert.Script));
 			Assert.Contains("UPDATE [cls_Note_Ex1]" + NL + "SET" + NL + "[Text] = @Text" + NL + "WHERE" + NL + "[NoteId] = @NoteId" + NL + "IF @@ROWCOUNT = 0" + NL + "INSERT INTO [cls_Note_Ex1]", update.Script.ToString());
 			Assert.Equal("@NoteId=" + key + " @Text=x", Parameters(update.Script));
+
+			// A primary table that holds the key only still gets the caller's key.
+			InsertCommandBuilder keyOnly = new InsertCommandBuilder(WithExtension());
+			keyOnly.Build(Values("NoteId", key, "Text", "x"));
+			Assert.StartsWith("INSERT INTO [cls_Note]" + NL + "(" + NL + "[NoteId])" + NL + "VALUES(" + NL + "@NoteId)" + NL + "INSERT INTO [cls_Note_Ex1]", keyOnly.Script.ToString());
+			Assert.Equal("@NoteId=" + key + " @Text=x", Parameters(keyOnly.Script));
 		}
 
 		[Fact]

@@ -104,7 +104,7 @@ namespace Mediachase.Velbero.Data.Sql
             bool primaryKeyHasIdentity = PrimaryKeyHasIdentity;
 
             // Write insert
-            if (TableConfig.Primary.Columns.Count > 1)
+            if (TableConfig.Primary.Columns.Count > 1 || (TableConfig.Primary.PrimaryKey != null && !primaryKeyHasIdentity))
             {
                 WritePrimaryTableInsert();
             }
