@@ -307,31 +307,31 @@ namespace Mediachase.Velbero.Data.Sql.Management
         {
             StringBuilder builder = new StringBuilder();
             builder.Append("IF EXISTS (SELECT * FROM dbo.sysobjects WHERE id = object_id (N'[dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeLiteral(EscapeIdentifier(table.Name)));
             builder.Append("Insert]') AND OBJECTPROPERTY(id, N'IsProcedure') = 1) DROP PROCEDURE [dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeIdentifier(table.Name));
             builder.AppendLine("Insert]");
             builder.AppendLine("GO");
             builder.Append(
                 "IF EXISTS (SELECT * FROM dbo.sysobjects WHERE id = object_id (N'[dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeLiteral(EscapeIdentifier(table.Name)));
             builder.Append("Update]') AND OBJECTPROPERTY(id, N'IsProcedure') = 1) DROP PROCEDURE [dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeIdentifier(table.Name));
             builder.AppendLine("Update]");
             builder.AppendLine("GO");
             builder.Append(
                 "IF EXISTS (SELECT * FROM dbo.sysobjects WHERE id = object_id (N'[dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeLiteral(EscapeIdentifier(table.Name)));
             builder.Append("Delete]') AND OBJECTPROPERTY(id, N'IsProcedure') = 1) DROP PROCEDURE [dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeIdentifier(table.Name));
             builder.AppendLine("Delete]");
             builder.AppendLine("GO ");
 
             builder.Append(
                 "IF EXISTS (SELECT * FROM dbo.sysobjects WHERE id = object_id (N'[dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeLiteral(EscapeIdentifier(table.Name)));
             builder.Append("Select]') AND OBJECTPROPERTY(id, N'IsProcedure') = 1) DROP PROCEDURE [dbo].[mc_");
-            builder.Append(table.Name);
+            builder.Append(EscapeIdentifier(table.Name));
             builder.AppendLine("Select]");
             builder.AppendLine("GO");
 
