@@ -210,6 +210,8 @@ namespace Mediachase.Velbero.Data.Sql.Management
 					return typeof(Int16);
 
 				case SqlDbType.Float:
+					return typeof(double);
+
 				case SqlDbType.Real:
 					return typeof(float);
 
