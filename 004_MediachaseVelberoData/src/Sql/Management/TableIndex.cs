@@ -60,11 +60,11 @@ namespace Mediachase.Velbero.Data.Sql.Management
             }
 
             _indexProperties = new Dictionary<string, object>();
-            _indexProperties.Add("is_unique", 1);
-            _indexProperties.Add("ignore_dup_key", 0);
-            _indexProperties.Add("fill_factor", 0);
-            _indexProperties.Add("type", null);
-            _indexProperties.Add("is_primary_key", 0);
+            _indexProperties.Add("is_unique", true);
+            _indexProperties.Add("ignore_dup_key", false);
+            _indexProperties.Add("fill_factor", (byte)0);
+            _indexProperties.Add("type", (byte)0);
+            _indexProperties.Add("is_primary_key", false);
         }
 
         /// <summary>
