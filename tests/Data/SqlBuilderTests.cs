@@ -123,6 +123,10 @@ namespace Tests
 				"WHERE ([t02].[Text]=@Param0)" + NL +
 				") AAA" + NL +
 				"ORDER BY [Text]" + NL, select.Script.ToString());
+			// Each bracketed column of a complex source is expanded once, however often it appears.
+			SelectCommandBuilder twice = new SelectCommandBuilder(config, new FilterElementCollection(FilterElement.EqualElement("[Text] + [Text]", "xx")), null);
+			twice.Build();
+			Assert.Contains("WHERE (([t02].[Text] + [t02].[Text])=@Param0)", twice.Script.ToString());
 			Assert.Throws<Mediachase.Velbero.Data.Meta.MetaObjectException>(() =>
 				new SelectCommandBuilder(config, new FilterElementCollection(FilterElement.EqualElement("Missing", 1)), null).Build());
 		}

@@ -947,8 +947,11 @@ namespace Mediachase.Velbero.Data.Sql
 						string alias;
 						StringBuilder expandedSource = new StringBuilder(element.Source);
 						MatchCollection matches = Regex.Matches(element.Source, @"\[(?<Source>[^\]]+)\]");
+						HashSet<string> expandedMatches = new HashSet<string>();
 						foreach (Match match in matches)
 						{
+							if (!expandedMatches.Add(match.Value))
+								continue;
 							GetSourceInfo(match.Groups["Source"].Value, out columnName, out alias);
 							expandedSource.Replace(match.Value, String.Format(CultureInfo.InvariantCulture, "[{0}].[{1}]", alias, columnName));
 						}
