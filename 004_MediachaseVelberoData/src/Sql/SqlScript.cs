@@ -199,9 +199,10 @@ namespace Mediachase.Velbero.Data.Sql
 					param.SqlDbType == SqlDbType.VarChar ||
 					param.SqlDbType == SqlDbType.NVarChar)
 				{
-					// Binary and character types are always declared with length 4000, whatever
-					// Size the parameter carries.
-					sb.Append("(4000)");
+					// Binary and character types are declared with length 4000. A variable-length
+					// type whose Size is larger or unbounded is declared as max.
+					bool variableLength = param.SqlDbType == SqlDbType.VarBinary || param.SqlDbType == SqlDbType.VarChar || param.SqlDbType == SqlDbType.NVarChar;
+					sb.Append(variableLength && (param.Size > 4000 || param.Size < 0) ? "(max)" : "(4000)");
 				}
 
 				// Defaults to NULL are written only for procedure headers; sp_executesql's @Params
