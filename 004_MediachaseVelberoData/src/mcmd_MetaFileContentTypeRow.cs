@@ -309,6 +309,7 @@ namespace Mediachase.Velbero.Data {
 					SqlHelper.SqlParameter("@ContentTypeString", SqlDbType.NVarChar, 255, _ContentTypeString),
 					SqlHelper.SqlParameter("@FriendlyName", SqlDbType.NVarChar, 50, _FriendlyName)
 				);
+				_state = DataRowState.Unchanged;
 			}
 		}
 
