@@ -314,7 +314,7 @@ namespace Mediachase.Velbero.Data.Services
 		#region GetRolePrincipalItemByPrincipal
 		public static RolePrincipal GetRolePrincipalItemByPrincipal(string originalClassName, int objectId, int roleId, int principalId)
 		{
-			return GetRolePrincipalItemByPrincipal(RoleManager.GetRolePrincipalMetaClass(originalClassName), objectId, roleId, principalId);
+			return GetRolePrincipalItemByPrincipal(DataContext.Current.GetMetaClass(originalClassName), objectId, roleId, principalId);
 		}
 
 		public static RolePrincipal GetRolePrincipalItemByPrincipal(MetaClass originalMetaClass, int objectId, int roleId, int principalId)
