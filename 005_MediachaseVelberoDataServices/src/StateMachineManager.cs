@@ -554,15 +554,18 @@ namespace Mediachase.Velbero.Data.Services
 					// Remove states from StateMachines
 					using (MetaClassManagerEditScope editScope = DataContext.Current.MetaModel.BeginEdit())
 					{
-						// Each state machine that contains the removed state is deleted outright,
-						// not just edited. It is not saved again without the state.
+						// Each state machine that contains the removed state is edited and
+						// saved again without the state and its transitions.
 						foreach (StateMachine stateMachine in GetAvailableStateMachines(metaClass))
 						{
 							State state = stateMachine.GetState(stateName);
 							if (state != null)
 							{
 								stateMachine.States.Remove(state);
-								stateMachine.Delete();
+								for (int i = stateMachine.Transitions.Count - 1; i >= 0; i--)
+									if (stateMachine.Transitions[i].FromStateName == stateName || stateMachine.Transitions[i].ToStateName == stateName)
+										stateMachine.Transitions.RemoveAt(i);
+								stateMachine.Save();
 							}
 						}
 
