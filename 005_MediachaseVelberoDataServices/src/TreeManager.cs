@@ -517,7 +517,7 @@ namespace Mediachase.Velbero.Data.Services
 					// the new index is 6 + 1 + 2 = 9.
 					int? indexAfterRefNode = refNode.ScopeIndex + 1;
 
-					int refNodeChildNodeCount = GetAllChildNodeCount(treeOwnerMetaClass, refObjectId);
+					int refNodeChildNodeCount = GetAllChildNodeCount(treeOwnerMetaClass, refObjectId, scopeObjectId);
 
 					newNodeIndex = indexAfterRefNode + refNodeChildNodeCount;
 					IncreaseScopeIndexFrom(treeOwnerMetaClass, newNodeIndex.Value, 1, scopeObjectId);
@@ -1172,8 +1172,8 @@ namespace Mediachase.Velbero.Data.Services
 				TreeNode prevNode = nodes[0];
 
 				// получить количество дочерних в текущем и в следующем
-				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId);
-				int prevChildCount = GetAllChildNodeCount(treeOwnerMetaClass, prevNode.ObjectId);
+				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId, node.ScopeObjectId);
+				int prevChildCount = GetAllChildNodeCount(treeOwnerMetaClass, prevNode.ObjectId, node.ScopeObjectId);
 
 				// Изменить текущий и следующий + дочерние
 				SqlScript script = new SqlScript();
@@ -1250,8 +1250,8 @@ namespace Mediachase.Velbero.Data.Services
 				TreeNode nextNode = nodes[nodes.Length - 1];
 
 				// получить количество дочерних в текущем и в предыдущем
-				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId);
-				int nextChildCount = GetAllChildNodeCount(treeOwnerMetaClass, nextNode.ObjectId);
+				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId, node.ScopeObjectId);
+				int nextChildCount = GetAllChildNodeCount(treeOwnerMetaClass, nextNode.ObjectId, node.ScopeObjectId);
 
 				// Изменить текущий и предыдущий + дочерние
 				SqlScript script = new SqlScript();
