@@ -300,8 +300,7 @@ namespace Mediachase.Velbero.Data
 			}
 			else if (_state == DataRowState.Added)
 			{
-				// The key returned by the insert replaces _FileId. The state is left as Added, so
-				// calling Update again runs another insert.
+				// The key returned by the insert replaces _FileId.
 				this._FileId = (System.Int32)DataHelper.Insert("mcmd_MetaFile", "FileId"
 					, new SqlParameter[] {
 						SqlHelper.SqlParameter("@FileId", SqlDbType.Int, _FileId),
@@ -309,6 +308,7 @@ namespace Mediachase.Velbero.Data
 						SqlHelper.SqlParameter("@FileName", SqlDbType.NVarChar, 255, _FileName)
 						}
 				);
+				_state = DataRowState.Unchanged;
 			}
 		}
 

@@ -340,8 +340,7 @@ namespace Mediachase.Velbero.Data
 				// which is copied into _Value below.
 				parVal.Direction = ParameterDirection.InputOutput;
 
-				// The returned key replaces the 0 held by a new row. The state is left as Added,
-				// so a second Update call inserts again.
+				// The returned key replaces the 0 held by a new row.
 				this._IdentifierId = (int)DataHelper.Insert("mcmd_MetaIdentifier", "IdentifierId",
 				SqlHelper.SqlParameter("@IdentifierId", SqlDbType.Int, this._IdentifierId),
 				SqlHelper.SqlParameter("@PeriodKey", SqlDbType.VarChar, 10, this._PeriodKey),
@@ -352,6 +351,7 @@ namespace Mediachase.Velbero.Data
 				parVal);
 
 				this._Value = (string)parVal.Value;
+				this._state = DataRowState.Unchanged;
 			}
 		}
 		#endregion

@@ -253,12 +253,12 @@ namespace Mediachase.Velbero.Data
 			else if (_state == DataRowState.Added)
 			{
 				// The insert returns the new key, which replaces _TmpFileId. Created is not sent.
-				// _state stays Added, so a second Update would insert again.
 				_TmpFileId = (int)DataHelper.Insert("mcmd_TmpMetaFile", "TmpFileId"
 					, SqlHelper.SqlParameter("@TmpFileId", SqlDbType.Int, _TmpFileId)
 					, SqlHelper.SqlParameter("@FileUID", SqlDbType.UniqueIdentifier, _FileUID)
 					, SqlHelper.SqlParameter("@FileName", SqlDbType.NVarChar, 255, _FileName)
 					);
+				_state = DataRowState.Unchanged;
 			}
 		}
 

@@ -103,6 +103,7 @@ public class mcweb_MetaViewPreferenceRow {
 				SqlHelper.SqlParameter("@MetaViewName", SqlDbType.NVarChar, 50, _MetaViewName),
 				SqlHelper.SqlParameter("@PrincipalId", SqlDbType.Int, _PrincipalId),
 				SqlHelper.SqlParameter("@XSMetaViewPreference", SqlDbType.NText, _XSMetaViewPreference));
+			_state = DataRowState.Unchanged;
 		}
 	}
 	public virtual void Delete() {

@@ -154,9 +154,9 @@ namespace Mediachase.Velbero.Data.Sql
 			else if (_state == DataRowState.Added)
 			{
 				string pk = Table.PrimaryKey.Name;
-				// Stores the generated key; on an Added row this leaves the state Added, so a
-				// repeated Update inserts again.
+				// Stores the generated key; the row then exists, so a repeated Update updates it.
 				this[pk] = DataHelper.Insert(Table.Name, pk, CreateParameterList());
+				_state = DataRowState.Unchanged;
 			}
 		}
 

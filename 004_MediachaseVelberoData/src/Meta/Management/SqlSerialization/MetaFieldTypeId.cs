@@ -309,8 +309,8 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 
 		public virtual void Update()
 		{
-			// After an insert or update the state is not reset, so calling Update again repeats
-			// the same write.
+			// After an update the state is not reset, so calling Update again repeats the same
+			// write.
 			if (_state == DataRowState.Modified)
 			{
 				DataHelper.Update(
@@ -322,6 +322,7 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 					"mcmd_MetaFieldType",
 					"MetaFieldTypeId",
 					new SqlParameter[] { SqlHelper.SqlParameter("@MetaFieldTypeId", SqlDbType.Int, _MetaFieldTypeId), SqlHelper.SqlParameter("@Name", SqlDbType.NVarChar, 50, _Name), SqlHelper.SqlParameter("@FriendlyName", SqlDbType.NVarChar, 255, _FriendlyName), SqlHelper.SqlParameter("@McDataType", SqlDbType.Int, _McDataType), SqlHelper.SqlParameter("@XSViews", SqlDbType.NText, _XSViews), SqlHelper.SqlParameter("@XSAttributes", SqlDbType.NText, _XSAttributes) });
+				_state = DataRowState.Unchanged;
 			}
 		}
 

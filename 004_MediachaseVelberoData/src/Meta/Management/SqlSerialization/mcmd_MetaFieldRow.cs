@@ -398,8 +398,7 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 			}
 			else if (_state == DataRowState.Added)
 			{
-				// The generated key is stored, but the state stays Added, so a second Update
-				// inserts the row again.
+				// The generated key is stored.
 				this._MetaFieldId = (System.Int32)DataHelper.Insert("mcmd_MetaField", "MetaFieldId"
 					, new SqlParameter[] {
 						SqlHelper.SqlParameter("@MetaFieldId", SqlDbType.Int, _MetaFieldId),
@@ -414,6 +413,7 @@ namespace Mediachase.Velbero.Data.Meta.Management.SqlSerialization
 						SqlHelper.SqlParameter("@XSAttributes", SqlDbType.NText, _XSAttributes)
 						}
 				);
+				_state = DataRowState.Unchanged;
 			}
 		}
 
