@@ -1169,11 +1169,11 @@ namespace Mediachase.Velbero.Data.Services
 				if (nodes.Length == 0)
 					return false;
 
-				TreeNode prevNode = nodes[0];
+				TreeNode nextNode = nodes[0];
 
 				// получить количество дочерних в текущем и в следующем
 				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId, node.ScopeObjectId);
-				int prevChildCount = GetAllChildNodeCount(treeOwnerMetaClass, prevNode.ObjectId, node.ScopeObjectId);
+				int nextChildCount = GetAllChildNodeCount(treeOwnerMetaClass, nextNode.ObjectId, node.ScopeObjectId);
 
 				// Изменить текущий и следующий + дочерние
 				SqlScript script = new SqlScript();
@@ -1203,8 +1203,8 @@ namespace Mediachase.Velbero.Data.Services
 
 				script.AddParameter("@CurrOutlineNumber", SqlDbType.NVarChar, 255, node.OutlineNumber);
 				script.AddParameter("@CurrChildCount", childCount);
-				script.AddParameter("@NextOutlineNumber", SqlDbType.NVarChar, 255, prevNode.OutlineNumber);
-				script.AddParameter("@NextChildCount", prevChildCount);
+				script.AddParameter("@NextOutlineNumber", SqlDbType.NVarChar, 255, nextNode.OutlineNumber);
+				script.AddParameter("@NextChildCount", nextChildCount);
 
 				script.Execute();
 
@@ -1247,11 +1247,11 @@ namespace Mediachase.Velbero.Data.Services
 				if (nodes.Length == 0)
 					return false;
 
-				TreeNode nextNode = nodes[nodes.Length - 1];
+				TreeNode prevNode = nodes[nodes.Length - 1];
 
 				// получить количество дочерних в текущем и в предыдущем
 				int childCount = GetAllChildNodeCount(treeOwnerMetaClass, primaryKeyId, node.ScopeObjectId);
-				int nextChildCount = GetAllChildNodeCount(treeOwnerMetaClass, nextNode.ObjectId, node.ScopeObjectId);
+				int prevChildCount = GetAllChildNodeCount(treeOwnerMetaClass, prevNode.ObjectId, node.ScopeObjectId);
 
 				// Изменить текущий и предыдущий + дочерние
 				SqlScript script = new SqlScript();
@@ -1281,8 +1281,8 @@ namespace Mediachase.Velbero.Data.Services
 
 				script.AddParameter("@CurrOutlineNumber", SqlDbType.NVarChar, 255, node.OutlineNumber);
 				script.AddParameter("@CurrChildCount", childCount);
-				script.AddParameter("@PrevOutlineNumber", SqlDbType.NVarChar, 255, nextNode.OutlineNumber);
-				script.AddParameter("@PrevChildCount", nextChildCount);
+				script.AddParameter("@PrevOutlineNumber", SqlDbType.NVarChar, 255, prevNode.OutlineNumber);
+				script.AddParameter("@PrevChildCount", prevChildCount);
 
 				script.Execute();
 				t.Commit();
