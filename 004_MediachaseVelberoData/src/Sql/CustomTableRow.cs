@@ -824,7 +824,6 @@ namespace Mediachase.Velbero.Data.Sql
 			}
 			else if (_state == DataRowState.Added)
 			{
-				string temp = Primary.PrimaryKey.Name;
 				// Assigning through the PrimaryKeyId setter stores the new key in its column slot
 				// too. Because the state is still Added and not Unchanged, the indexer does not
 				// switch it to Modified.
