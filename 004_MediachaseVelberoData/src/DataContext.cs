@@ -384,8 +384,9 @@ namespace Mediachase.Velbero.Data
 			System.Data.DataRow x = _rows.PrimaryRows[xIndex];
 			System.Data.DataRow y = _rows.PrimaryRows[yIndex];
 
-			// Result defaults to 1, so rows equal on every key compare as greater. This is not
-			// symmetric and can make the sort order unstable.
+			// Result defaults to 1, so rows equal on every key never compare as equal: the
+			// SortedDictionary in DataSetSelectBuilder.Select would refuse the second as a
+			// duplicate key.
 			int result = 1;
 			int compareResult = 0;
 			
