@@ -120,9 +120,7 @@ namespace Mediachase.Velbero.Core
         {
             McMetaViewPreference vp = null;
 
-            // The key joins the application id, view name and principal, for example
-            // "app::Tasks::5". This keeps applications sharing one runtime cache apart.
-            string cacheKey = String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, metaView.Name, principalId);
+            string cacheKey = GetCacheKey(metaView.Name, principalId);
 
             vp = loadDefaultIfNull ? (McMetaViewPreference)Cache[cacheKey] : null;
 
@@ -150,6 +148,15 @@ namespace Mediachase.Velbero.Core
             }
 
             return vp;
+        }
+
+        /// <summary>
+        /// The key joins the application id, view name and principal, for example
+        /// "app::Tasks::5". This keeps applications sharing one runtime cache apart.
+        /// </summary>
+        private static string GetCacheKey(string metaViewName, int principalId)
+        {
+            return String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, metaViewName, principalId);
         }
 
         /// <summary>
@@ -201,7 +208,7 @@ namespace Mediachase.Velbero.Core
 
             preference.XSMetaViewPreference = McXmlSerializer.GetString<Microsoft.Xml.Serialization.GeneratedAssembly.McMetaViewPreferenceSerializer, McMetaViewPreference>(ViewPreference);
             preference.Update();
-            Cache.Remove(String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, ViewPreference.MetaView.Name, PrincipalId));
+            Cache.Remove(GetCacheKey(ViewPreference.MetaView.Name, PrincipalId));
         }
 
         /// <summary>
@@ -217,7 +224,7 @@ namespace Mediachase.Velbero.Core
             // Deleting a missing preference does nothing. The cache entry is always removed.
             if (preference != null)
                 preference.Delete();
-            Cache.Remove(String.Format("{0}::{1}::{2}", HttpRuntime.AppDomainAppId, MetaViewName, PrincipalId));
+            Cache.Remove(GetCacheKey(MetaViewName, PrincipalId));
         }
 
         public static void DeleteDefault(string MetaViewName)
