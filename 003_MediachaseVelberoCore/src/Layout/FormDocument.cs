@@ -187,9 +187,11 @@ namespace Mediachase.Velbero.Core.Layout
             if (xmlString == null)
                 throw new ArgumentNullException("xmlString");
 
-            // Load returns null when no document exists, so this method only updates an existing
-            // document.
+            // Load returns null when no document exists; this method only updates an existing
+            // document, so a missing one throws as in GetXml.
             FormDocument doc = Load(metaClassName, formName);
+            if (doc == null)
+                throw new ArgumentOutOfRangeException(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Cannot load FormDocument(metaClassName = '{0}', formName = '{1}')", metaClassName, formName));
             doc.FormTable = McXmlSerializer.GetObject<FormTable>(xmlString);
             doc.Save();
         }
