@@ -46,8 +46,8 @@ namespace Mediachase.Velbero.Data.Meta
 
 		/// <summary>
 		/// Resolved lazily and cached. Rows matching the file's extension and the empty-extension
-		/// fallback row are read; a non-empty content type always replaces an earlier value, so a
-		/// specific match wins over the fallback.
+		/// fallback row are read; a non-empty content type of a matching row replaces an earlier
+		/// value, and the fallback's only an empty one, so a specific match wins over the fallback.
 		/// </summary>
 		public string ContentType
 		{
@@ -75,8 +75,8 @@ namespace Mediachase.Velbero.Data.Meta
 					foreach (mcmd_MetaFileContentTypeRow row in rows)
 					{
 						// The first row is taken even if empty; later rows overwrite only with a
-						// non-empty value.
-						if (_contentTypeString == null || row.ContentTypeString != string.Empty)
+						// non-empty value, and the fallback row only a value that is still empty.
+						if (_contentTypeString == null || (row.ContentTypeString != string.Empty && (row.Extension != string.Empty || _contentTypeString == string.Empty)))
 							_contentTypeString = row.ContentTypeString;
 					}
 				}
