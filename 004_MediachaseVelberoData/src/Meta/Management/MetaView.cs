@@ -714,13 +714,11 @@ namespace Mediachase.Velbero.Data.Meta.Management
                             // Create and evaulate the secondary post object value
                             if (this.SecondaryGroupBy.IsPostGroupObjectVisible)
                             {
-                                // The footer is built from the current row, which is already the
-                                // first row of the next group, but it is given the previous keys.
-                                // Field values copied from the row therefore come from the new
-                                // group. The evaluator then fills in the aggregates of the group
-                                // that just closed.
+                                // The footer is built from the previous row, the last row of the
+                                // group that just closed, with its keys. The evaluator then fills in
+                                // the aggregates of that group.
                                 secondaryEndObject = CreateGroupObject(this.SecondaryGroupBy.PostGroupObjectFields,
-                                    metaObject,
+                                    data[i - 1],
                                     MetaViewGroupByType.Secondary,
                                     MetaViewGroupByScope.End,
                                     tmpSecondaryKey,
@@ -753,7 +751,7 @@ namespace Mediachase.Velbero.Data.Meta.Management
                         if (this.PrimaryGroupBy.IsPostGroupObjectVisible)
                         {
                             primaryObjectEnd = CreateGroupObject(this.PrimaryGroupBy.PostGroupObjectFields,
-                                metaObject,
+                                data[i - 1],
                                 MetaViewGroupByType.Primary,
                                 MetaViewGroupByScope.End,
                                 previousPrimaryKey,
