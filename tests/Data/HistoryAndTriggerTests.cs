@@ -137,6 +137,28 @@ namespace Tests
 			Assert.Equal(new[] { 10.0 }, TriggerMethods.CheckedLimits);
 			Assert.False(TriggerManager.IsRegistered(task));
 		}
+
+		/// <summary>
+		/// A trigger that fails on an object leaves no trace of it: the next commit that touches the
+		/// object runs its triggers again and fails the same way, not as a recursion.
+		/// </summary>
+		[Fact]
+		public void AFailingTriggerDoesNotBlockTheObjectsLaterCommits()
+		{
+			TriggerMethods.CheckedLimits = new List<double>();
+			Trigger onCreate = new Trigger("OnCreate", "", true, false, false, "Tests.AmountAbove", "Tests.Notify");
+			onCreate.ConditionInParameters.Add("ten");
+			_task.Attributes.Add("Triggers", new[] { onCreate });
+			MetaObject task = new MetaObject(_task);
+
+			TriggerManager.Register(task);
+			Exception first = Record.Exception(() => TriggerManager.CallTriggers(Guid.NewGuid()));
+			TriggerManager.Register(task);
+			Exception second = Record.Exception(() => TriggerManager.CallTriggers(Guid.NewGuid()));
+
+			Assert.NotNull(first);
+			Assert.Equal(first.GetType(), second.GetType());
+		}
 	}
 
 	/// <summary>

@@ -211,8 +211,8 @@ namespace Mediachase.Velbero.Data.Meta.Management
 				{
 					string metaObjectKey = tryParam.MetaObject.ToString();
 					// Re-entry for an object whose triggers are still running throws
-					// RecursionException; on that or any other exception the key is not removed
-					// and stays in the context.
+					// RecursionException. The key is removed once its triggers end, also when one
+					// throws.
 					if (ProcessedParameters.ContainsKey(metaObjectKey))
 						throw new RecursionException();
 
@@ -249,9 +249,8 @@ namespace Mediachase.Velbero.Data.Meta.Management
 					finally
 					{
 						TriggerContext.Current.Parameter = null;
+						ProcessedParameters.Remove(metaObjectKey);
 					}
-
-					ProcessedParameters.Remove(metaObjectKey);
 				}
 			}
 			finally
