@@ -213,6 +213,42 @@ namespace Tests
 			Assert.Contains("WHERE ([t01].[Tags]IN (SELECT [Key] FROM mcmd_SelectedEnumValue WHERE [Id] = '1' OR [Id] = '2'))", select.ToString());
 		}
 
+		/// <summary>
+		/// A link keeps the target assigned to it, though the object that it names is cached as
+		/// stored; once the link names another object, that one is loaded.
+		/// </summary>
+		[Fact]
+		public void ALinkKeepsTheTargetAssignedToIt()
+		{
+			MetaObject stored = Load(7, "Stored", null, false, Guid.Empty, null, null, null, null, null, null);
+			MetaObject edited = Load(7, "Edited", null, false, Guid.Empty, null, null, null, null, null, null);
+			MetaClass order = InMemoryModel.AddClass(_model, "Order", InMemoryModel.Field("Link", MetaFieldType.Link, true));
+			InMemoryModel.Use(_model, InMemoryModel.Table("cls_Order", "OrderId", InMemoryModel.Col("Link", SqlDbType.Int)));
+			DataContext.Current.Cache.Insert(stored.ToString(), stored);
+			MetaLink link = (MetaLink)new MetaObject(order).Properties["Link"].Value;
+
+			link.Target = edited;
+
+			Assert.Same(edited, link.Target);
+			link.MetaObjectId = 8;
+			link.MetaObjectId = 7;
+			Assert.Same(stored, link.Target);
+		}
+
+		/// <summary>
+		/// The stored value of a saved object is its own: only a changed value is counted.
+		/// </summary>
+		[Fact]
+		public void AnUnchangedValueOfASavedObjectIsUnique()
+		{
+			_task.Fields["Title"].Attributes.Add("IsUnique", true);
+			MetaObject task = Load(7, "Write tests", null, false, Guid.Empty, null, null, null, null, null, null);
+
+			Assert.True(MetaObjectProperty.CheckUniqueValue(task.Properties["Title"]));
+			task.Properties["Title"].Value = "Other";
+			Assert.Contains("WHERE ([t01].[TaskTitle]=@Param0)", InMemoryModel.CaptureSelect(() => MetaObjectProperty.CheckUniqueValue(task.Properties["Title"])).ToString());
+		}
+
 		[Fact]
 		public void CountingUsesTheSameFilters()
 		{

@@ -85,6 +85,7 @@ namespace Mediachase.Velbero.Data.Meta
 				if (_metaClassName != value)
 				{
 					_metaClassName = value;
+					_isTargetLoaded = false;
 					RaiseChanged();
 				}
 			}
@@ -100,6 +101,7 @@ namespace Mediachase.Velbero.Data.Meta
 				if (_metaObjectId != value)
 				{
 					_metaObjectId = value;
+					_isTargetLoaded = false;
 					RaiseChanged();
 				}
 			}
@@ -162,12 +164,12 @@ namespace Mediachase.Velbero.Data.Meta
 		{
 			get
 			{
-				// _isTargetLoaded is set back to false after loading, so each read of Target loads
-				// again rather than using the stored object.
+				// The target is loaded on the first read after the class name or id changes; later
+				// reads use the stored object.
 				if (!_isTargetLoaded)
 				{
 					this.TryLoadTarget();
-					_isTargetLoaded = false;
+					_isTargetLoaded = true;
 				}
 
 				return _target;
@@ -187,6 +189,7 @@ namespace Mediachase.Velbero.Data.Meta
 					this.MetaClassName = _target.GetMetaType().Name;
 					this.MetaObjectId = (int?)_target.PrimaryKeyId;
 				}
+				_isTargetLoaded = true;
 
 				ReloadLinkedMetaField();
 			}

@@ -368,6 +368,11 @@ namespace Mediachase.Velbero.Data.Meta
 			if (property == null)
 				throw new ArgumentNullException("property");
 
+			// An unchanged value of a saved object is the one stored in its own row, which would
+			// otherwise count against it.
+			if (property.OwnerMetaObject != null && property.OwnerMetaObject.PrimaryKeyId.HasValue && !property.IsChanged)
+				return true;
+
 			return CheckUniqueValue(property.GetMetaType(), property.Value);
 		}
 	}
