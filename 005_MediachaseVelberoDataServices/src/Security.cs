@@ -397,14 +397,15 @@ namespace Mediachase.Velbero.Data.Services
             MetaClass metaClass = e.MetaClass;
             MetaObject obj = e.Object;
 
-            // All copies on every referring class are deleted in one transaction before the
-            // original role goes away.
+            // The copies of the role on every referring class are deleted in one transaction
+            // before the original role goes away.
             using (TransactionScope scope = DataContext.Current.BeginTransaction())
             {
                 foreach (MetaField mf in mfs)
                 {
                     string className = string.Format("{0}::{1}", metaClass.Name, mf.Name);
-                    Role[] roles = Role.List(mf.Owner, FilterElement.EqualElement("ClassName", className));
+                    Role[] roles = Role.List(mf.Owner, FilterElement.EqualElement("RoleName", obj.Properties["RoleName"].Value),
+                                             FilterElement.EqualElement("ClassName", className));
                     foreach (Role role in roles)
                     {
                         role.Delete();

@@ -264,6 +264,39 @@ namespace Tests
 			Assert.Contains("FROM cls_Task_ExceptionACL" + Environment.NewLine + "WHERE ObjectId IS NOT NULL", script);
 		}
 
+		/// <summary>
+		/// Unregistering a role of a class deletes the copies of that role alone on a class whose
+		/// reference copies the roles.
+		/// </summary>
+		[Fact]
+		public void UnregisteringARoleDeletesOnlyItsCopies()
+		{
+			RegisterHostConfig();
+			MetaClassManager model = UseTaskModel(5);
+			MetaClass task = model.MetaClasses["Task"];
+			MetaClass taskRole = InMemoryModel.AddClass(model, "Task_Role", InMemoryModel.Field("RoleName", MetaFieldType.Text, false));
+			MetaField reference = InMemoryModel.Field("TaskId", MetaFieldType.Reference, true);
+			reference.Attributes.Add("MetaClassName", "Task");
+			reference.Attributes.Add("McSecurity", true);
+			InMemoryModel.AddClass(model, "Doc", reference).Attributes["InstalledBusinessObjectServices"] = new string[] { "McSecurity" };
+			InMemoryModel.AddClass(model, "Doc_Role", InMemoryModel.Field("RoleName", MetaFieldType.Text, false), InMemoryModel.Field("ClassName", MetaFieldType.Text, true));
+			InMemoryModel.Use(model, InMemoryModel.Table("cls_Task_Role", "Task_RoleId", InMemoryModel.Col("RoleName", SqlDbType.NVarChar)),
+				InMemoryModel.Table("cls_Doc_Role", "Doc_RoleId", InMemoryModel.Col("RoleName", SqlDbType.NVarChar), InMemoryModel.Col("ClassName", SqlDbType.NVarChar)));
+			MetaObject role = new MetaObject(taskRole);
+			role.Properties["RoleName"].Value = "Reader";
+			InMemoryModel.OpenTransaction();
+			MethodInfo handler = typeof(Security).GetMethod("Security_ObjectRoleUnregistering", BindingFlags.NonPublic | BindingFlags.Static);
+
+			SqlScript select = InMemoryModel.CaptureSelect(delegate
+			{
+				try { handler.Invoke(null, new object[] { task, new RoleChangedEventArgs(task, role) }); }
+				catch (TargetInvocationException e) { throw e.InnerException; }
+			});
+
+			Assert.Contains("FROM [cls_Doc_Role]", select.ToString());
+			Assert.Equal(new object[] { "Reader", "Task::TaskId" }, new object[] { select.Parameters[0].Value, select.Parameters[1].Value });
+		}
+
 		private static CustomTableRow Row(MetaClass metaClass, params object[] namesAndValues)
 		{
 			Dictionary<string, object> values = new Dictionary<string, object>();
