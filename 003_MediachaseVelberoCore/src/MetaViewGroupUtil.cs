@@ -67,10 +67,10 @@ namespace Mediachase.Velbero.Core
                 {
                     if (groupType == MetaViewGroupByType.Secondary && primaryGroupByElement != null)
                     {
-                        key = String.Format("{0}::{1}", mo.Properties[primaryGroupByElement.FieldName].Value.ToString(), mo.Properties[groupByElement.FieldName].Value.ToString());
+                        key = String.Format("{0}::{1}", mo.Properties[primaryGroupByElement.FieldName].Value, mo.Properties[groupByElement.FieldName].Value);
                     }                        
                     else
-                        key = mo.Properties[groupByElement.FieldName].Value.ToString();
+                        key = Convert.ToString(mo.Properties[groupByElement.FieldName].Value);
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Mediachase.Velbero.Core;
 using Mediachase.Velbero.Data;
 using Mediachase.Velbero.Data.Meta;
 using Mediachase.Velbero.Data.Meta.Management;
@@ -233,6 +234,30 @@ namespace Tests
 			link.MetaObjectId = 8;
 			link.MetaObjectId = 7;
 			Assert.Same(stored, link.Target);
+		}
+
+		[Fact]
+		public void ALinkWithoutATitleValueHasAnEmptyTitle()
+		{
+			MetaClass order = InMemoryModel.AddClass(_model, "Order", InMemoryModel.Field("Link", MetaFieldType.Link, true), InMemoryModel.Field("LinkTitle", MetaFieldType.Text, true));
+			order.Fields["Link"].LinkInformation.LinkedFieldList.Add("LinkTitle");
+			InMemoryModel.Use(_model, InMemoryModel.Table("cls_Order", "OrderId", InMemoryModel.Col("Link", SqlDbType.Int), InMemoryModel.Col("LinkTitle", SqlDbType.NVarChar)));
+
+			Assert.Equal(string.Empty, ((MetaLink)new MetaObject(order).Properties["Link"].Value).Title);
+		}
+
+		/// <summary>
+		/// A row without a value in the grouped field belongs to the group whose key is empty.
+		/// </summary>
+		[Fact]
+		public void ARowWithoutTheGroupedValueFollowsTheEmptyGroup()
+		{
+			MetaObject due = Load(7, "Due", null, false, Guid.Empty, new DateTime(2024, 5, 1), null, null, null, null, null);
+			MetaObject none = Load(8, "None", null, false, Guid.Empty, null, null, null, null, null, null);
+			McMetaViewPreference preference = new McMetaViewPreference();
+			MetaViewGroupUtil.Collapse(MetaViewGroupByType.Primary, preference, string.Empty);
+
+			Assert.Equal(new[] { due }, MetaViewGroupUtil.ExcludeCollapsed(MetaViewGroupByType.Primary, new GroupByElement("Due"), null, preference, new[] { due, none }));
 		}
 
 		/// <summary>

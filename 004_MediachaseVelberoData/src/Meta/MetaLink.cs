@@ -49,13 +49,13 @@ namespace Mediachase.Velbero.Data.Meta
 		{
 			get
 			{
-				// Returns an empty string when TitleIndex is outside LinkedFieldList. A linked
-				// field whose Value is null throws on ToString.
+				// Returns an empty string when TitleIndex is outside LinkedFieldList or the linked
+				// field has no value.
 				int idx = _owner.GetMetaType().LinkInformation.TitleIndex;
 				if (idx < 0 || idx >= _owner.GetMetaType().LinkInformation.LinkedFieldList.Count)
 					return String.Empty;
 
-				return _owner.OwnerMetaObject.Properties[_owner.GetMetaType().LinkInformation.LinkedFieldList[idx]].Value.ToString();
+				return Convert.ToString(_owner.OwnerMetaObject.Properties[_owner.GetMetaType().LinkInformation.LinkedFieldList[idx]].Value);
 			}
 		}
 

@@ -984,11 +984,11 @@ namespace Mediachase.Velbero.Data.Meta.Management
 
             retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByType", "MetaViewGroupByType"), groupByType));
             retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByScope", "MetaViewGroupByScope"), groupByScope));
-            retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByKey", "MetaViewGroupByKey"), key.ToString()));
+            retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByKey", "MetaViewGroupByKey"), Convert.ToString(key)));
 
-            if (primaryKey != null)
+            if (groupByType == MetaViewGroupByType.Secondary)
             {
-                retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByPrimaryKey", "MetaViewGroupByPrimaryKey"), primaryKey.ToString()));
+                retVal.Properties.Add(new MetaObjectProperty(retVal, new MetaField("MetaViewGroupByPrimaryKey", "MetaViewGroupByPrimaryKey"), Convert.ToString(primaryKey)));
             }
 
             foreach (GroupByObjectField field in groupObjectFields)
