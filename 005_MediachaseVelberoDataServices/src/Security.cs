@@ -2366,12 +2366,11 @@ namespace Mediachase.Velbero.Data.Services
 				pkIds.Add(role.PrincipalId.Value);
 			}
 
-			// With no principals assigned to the role, no id filter is added, and the result is
-			// every principal matching the card and search filters.
-			if (pkIds.Count > 0)
-			{
-				feCollection.Add(new FilterElement("PrimaryKeyId", FilterElementType.In, pkIds));
-			}
+			// With no principals assigned to the role, no principal holds it.
+			if (pkIds.Count == 0)
+				return new T[0];
+
+			feCollection.Add(new FilterElement("PrimaryKeyId", FilterElementType.In, pkIds));
 
 			SortingElementCollection sec = new SortingElementCollection(new SortingElement("Name", SortingElementType.Asc));
 
